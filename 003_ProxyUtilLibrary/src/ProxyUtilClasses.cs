@@ -181,6 +181,7 @@ namespace ProxyUtilLibrary
 							if (customExceptionHandler != null)
 							{
 								customExceptionHandler(lastException);
+								return result;
 							}
 							else
 							{

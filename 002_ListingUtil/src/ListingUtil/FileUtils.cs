@@ -96,6 +96,7 @@ namespace ListingUtil
 
         public static void SaveObj<T>(T obj) where T : class, new()
         {
+            new SerializationHelper<T>().Save(obj);
         }
 
         public static string GetFilePath(string obj)

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using ProxyUtilExample;
+using ProxyUtilLibrary;
+using Xunit;
+
+namespace Tests
+{
+    public class ProxyControllerTests
+    {
+        // Each test registers its own proxy type: the URL registry is kept per proxy type.
+        public class UnregisteredProxy : WordCountProxy { }
+        public class FailoverProxy : WordCountProxy { }
+        public class ResultCheckProxy : WordCountProxy { }
+        public class HandlerProxy : WordCountProxy { }
+        public class NoInternetProxy : WordCountProxy { }
+
+        [Fact]
+        public void CallWithFailover_AnswersFromLiveUrlAfterDeadOne()
+        {
+            using (var host = new WordCountHost(FreePort()))
+            {
+                ProxyController<FailoverProxy>.RegisterWsUrls(new[] { "http://127.0.0.1:" + FreePort() + "/WordCount.asmx", host.Url });
+                for (int i = 0; i < 4; i++)
+                {
+                    FailoverProxy proxy = null;
+                    int words = ProxyController<FailoverProxy>.CallWsWithFailover(ref proxy, () => proxy.CountWords("pick pack and ship"));
+                    Assert.Equal(4, words);
+                    Assert.Equal(host.Url, proxy.Url);
+                }
+            }
+        }
+
+        [Fact]
+        public void Controller_RequiresRegisteredUrls()
+        {
+            UnregisteredProxy proxy = null;
+            var ex = Assert.Throws<ApplicationException>(() => ProxyController<UnregisteredProxy>.CallWsWithFailover(ref proxy, () => 1));
+            Assert.Contains("There is no URLs populated", ex.Message);
+        }
+
+        [Fact]
+        public void CheckResultFailed_SendsCallToNextUrl()
+        {
+            ProxyController<ResultCheckProxy>.RegisterWsUrls(new[] { "http://a.invalid/", "http://b.invalid/", "http://c.invalid/" });
+            var urls = new List<string>();
+            ResultCheckProxy proxy = null;
+            int result = ProxyController<ResultCheckProxy>.CallWsWithFailover(ref proxy, () => { urls.Add(proxy.Url); return urls.Count; }, r => r < 2);
+
+            Assert.Equal(2, result);
+            Assert.Equal(2, urls.Count);
+            Assert.NotEqual(urls[0], urls[1]);
+        }
+
+        [Fact]
+        public void CustomHandler_ReceivesLastExceptionOnce()
+        {
+            ProxyController<HandlerProxy>.RegisterWsUrls(new[] { "http://a.invalid/", "http://b.invalid/" });
+            var handled = new List<Exception>();
+            int calls = 0;
+            HandlerProxy proxy = null;
+            int result = ProxyController<HandlerProxy>.CallWsWithFailover<int>(ref proxy, () => throw new InvalidOperationException("try " + ++calls), null, handled.Add);
+
+            Assert.Equal(0, result);
+            Assert.Equal(5, calls); // the first address, then 2 retries per registered address
+            Assert.Single(handled);
+            Assert.Equal("try 5", handled[0].Message);
+        }
+
+        [Fact]
+        public void LastError_NameResolutionBecomesNoInternetOthersRethrown()
+        {
+            ProxyController<NoInternetProxy>.RegisterWsUrls(new[] { "http://nohost.invalid/" });
+            NoInternetProxy proxy = null;
+            Assert.Throws<NoInternetException>(() => ProxyController<NoInternetProxy>.CallWsWithFailover<int>(ref proxy,
+                () => throw new WebException("The remote name could not be resolved: 'nohost.invalid'")));
+
+            var other = Assert.Throws<WebException>(() => ProxyController<NoInternetProxy>.CallWsWithFailover<int>(ref proxy,
+                () => throw new WebException("The operation has timed out")));
+            Assert.Equal("The operation has timed out", other.Message);
+        }
+
+        static int FreePort()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            return port;
+        }
+    }
+}
