@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GetOrdersLibrary;
+using Interface.Model;
+using Xunit;
+
+namespace Tests
+{
+    public class OrdersServiceTests : IClassFixture<OrderServerFixture>
+    {
+        readonly OrdersService service = new OrdersService();
+
+        public OrdersServiceTests()
+        {
+            service.SetAccount(OrderServerFixture.User, OrderServerFixture.Password, OrderServerFixture.Seller, OrderServerFixture.Market);
+        }
+
+        [Fact]
+        public void GetOrders_ReturnsOrdersBoughtWithinDays()
+        {
+            var statuses = new List<string>();
+            service.evtStatus += statuses.Add;
+            string message;
+            OrdersType orders = service.GetOrders(5, out message);
+
+            Assert.Equal(new[] { "111-0000001-0000001", "111-0000002-0000002" }, orders.Orders.Select(o => o.OrderID).Take(2));
+            Assert.DoesNotContain(orders.Orders, o => o.OrderID == "111-0000003-0000003");
+            Assert.Equal(new[] { "BK-12", "BK-3" }, orders.Orders[0].OrderItems.Select(i => i.SellerSKU));
+            Assert.Equal("Springfield", orders.Orders[0].ShippingAddress.City);
+            Assert.Contains(message, statuses);
+        }
+
+        [Fact]
+        public void RefusedAccount_GivesFalseOrNullWithServerMessage()
+        {
+            string error = "";
+            Assert.False(service.CheckAccountStatusFromServer(OrderServerFixture.User, "wrong", OrderServerFixture.Seller, OrderServerFixture.Market, ref error));
+            Assert.Contains("refused", error);
+            Assert.True(service.CheckAccountStatusFromServer(OrderServerFixture.User, OrderServerFixture.Password, OrderServerFixture.Seller, OrderServerFixture.Market, ref error));
+
+            service.SetAccount("someone", "pw", "S9", "US");
+            string message;
+            Assert.Null(service.GetOrders(5, out message));
+            Assert.Contains("refused", message);
+        }
+
+        [Fact]
+        public void ConfirmOrders_SetsIsConfirmedAndOrderIsNotSentAgain()
+        {
+            var confirmed = new Orders { OrderNumber = "111-0000002-0000002", TrackingNumber = "9400100000000000000001" };
+            var unknown = new Orders { OrderNumber = "999-0000000-0000000", TrackingNumber = "9400100000000000000002" };
+            var orders = new List<Orders> { confirmed, unknown };
+
+            var result = service.ConfirmOrders(ref orders);
+
+            Assert.True(result.IsSuccess);
+            Assert.True(confirmed.IsConfirmed);
+            Assert.False(unknown.IsConfirmed);
+            Assert.Equal(new[] { confirmed }, orders);
+            string message;
+            Assert.DoesNotContain(service.GetOrders(5, out message).Orders, o => o.OrderID == "111-0000002-0000002");
+        }
+
+        [Fact]
+        public void CheckNewVersion_ComparesWithServersLatest()
+        {
+            Version newVersion = null;
+            Assert.True(service.CheckNewVersion(new Version(2, 4), ref newVersion));
+            Assert.Equal(new Version(2, 5, 0, 0), newVersion);
+
+            newVersion = null;
+            Assert.False(service.CheckNewVersion(new Version(2, 5, 0, 0), ref newVersion));
+            Assert.Null(newVersion);
+        }
+
+        [Fact]
+        public void OrdersTypeLoad_ReadsSavedDownload()
+        {
+            string message;
+            var downloaded = service.GetOrders(30, out message);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            using (var writer = File.CreateText(path))
+            {
+                new System.Xml.Serialization.XmlSerializer(typeof(OrdersType)).Serialize(writer, downloaded);
+            }
+
+            var loaded = OrdersType.Load(path);
+            Assert.Equal(downloaded.Orders.Select(o => o.OrderID), loaded.Orders.Select(o => o.OrderID));
+            Assert.Equal(ShippingMethodType.Priority, loaded.Orders[0].ShippingMethod);
+        }
+    }
+}
