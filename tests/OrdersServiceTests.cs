@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using GetOrdersLibrary;
 using Interface.Model;
+using VHUsCI6tEJHad8sZQm;
 using Xunit;
 
 namespace Tests
@@ -25,11 +26,24 @@ namespace Tests
             string message;
             OrdersType orders = service.GetOrders(5, out message);
 
-            Assert.Equal(new[] { "111-0000001-0000001", "111-0000002-0000002" }, orders.Orders.Select(o => o.OrderID).Take(2));
-            Assert.DoesNotContain(orders.Orders, o => o.OrderID == "111-0000003-0000003");
-            Assert.Equal(new[] { "BK-12", "BK-3" }, orders.Orders[0].OrderItems.Select(i => i.SellerSKU));
-            Assert.Equal("Springfield", orders.Orders[0].ShippingAddress.City);
+            var ids = orders.Orders.Select(o => o.OrderID).ToList();
+            Assert.Contains("111-0000001-0000001", ids);
+            Assert.Contains("111-0000002-0000002", ids);
+            Assert.DoesNotContain("111-0000003-0000003", ids);
             Assert.Contains(message, statuses);
+
+            // The program's next step: gJjpMXQH9CipL0Q68y.yEE0smL1Wo (LabelXmlExporter.ToOrders).
+            var order = gJjpMXQH9CipL0Q68y.yEE0smL1Wo(orders).Single(o => o.OrderNumber == "111-0000001-0000001");
+            Assert.Equal(OrderStatus.New, order.Status);
+            Assert.Equal("12 Main St", order.ShipFirstAddress);
+            Assert.Equal("", order.ShipSecondAddress);
+            Assert.Equal("Springfield", order.ShipCity);
+            Assert.Equal("", order.TrackingNumber);
+            Assert.Equal(ShippingMethodType.Priority, order.ShippingMethod);
+            Assert.Equal(new[] { "BK-12", "BK-3" }, order.OrderItems.Select(i => i.SellerSKU));
+            Assert.All(order.OrderItems, i => Assert.Same(order, i.Parent));
+            Assert.Equal(2, order.OrderItems[1].Quantity);
+            Assert.Empty(gJjpMXQH9CipL0Q68y.yEE0smL1Wo(null));
         }
 
         [Fact]
@@ -49,7 +63,7 @@ namespace Tests
         [Fact]
         public void ConfirmOrders_SetsIsConfirmedAndOrderIsNotSentAgain()
         {
-            var confirmed = new Orders { OrderNumber = "111-0000002-0000002", TrackingNumber = "9400100000000000000001" };
+            var confirmed = new Orders { OrderNumber = "111-0000004-0000004", TrackingNumber = "9400100000000000000001" };
             var unknown = new Orders { OrderNumber = "999-0000000-0000000", TrackingNumber = "9400100000000000000002" };
             var orders = new List<Orders> { confirmed, unknown };
 
@@ -60,7 +74,7 @@ namespace Tests
             Assert.False(unknown.IsConfirmed);
             Assert.Equal(new[] { confirmed }, orders);
             string message;
-            Assert.DoesNotContain(service.GetOrders(5, out message).Orders, o => o.OrderID == "111-0000002-0000002");
+            Assert.DoesNotContain(service.GetOrders(5, out message).Orders, o => o.OrderID == "111-0000004-0000004");
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace Tests
 
     /// <summary>
     /// The order server stand-in on the port that App.config's OrderServerUrl names, with one
-    /// known account and orders bought 1, 2 and 10 days ago.
+    /// known account and orders bought 1, 2, 10 and 1 days ago.
     /// </summary>
     public class OrderServerFixture : IDisposable
     {
@@ -74,7 +74,7 @@ namespace Tests
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "orderserver-" + Guid.NewGuid())).FullName;
             File.WriteAllText(Path.Combine(dir, "accounts.txt"), string.Join("|", User, Password, Seller, Market));
             new XElement("Orders", StandIns.Order("111-0000001-0000001", 1, "BK-12", "BK-3"), StandIns.Order("111-0000002-0000002", 2, "CD-7"),
-                StandIns.Order("111-0000003-0000003", 10, "BK-1")).Save(Path.Combine(dir, "orders.xml"));
+                StandIns.Order("111-0000003-0000003", 10, "BK-1"), StandIns.Order("111-0000004-0000004", 1, "DVD-2")).Save(Path.Combine(dir, "orders.xml"));
             server = StandIns.Start("OrderServer.exe", string.Format("18931 \"{0}\" \"{1}\" 2.5.0.0", Path.Combine(dir, "accounts.txt"), Path.Combine(dir, "orders.xml")));
             server.StandardOutput.ReadLine();
         }

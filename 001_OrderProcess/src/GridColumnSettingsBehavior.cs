@@ -25,7 +25,7 @@ namespace OrderProcess {
         /// Every instance uses this same path, so grids sharing this behavior read and write the
         /// same settings list.
         /// </summary>
-        private string SettingsPath = "___přidat___<datagrid name>";
+        private string SettingsPath = "OrdersGridColumns.xml";
         private XmlSerializer<List<ColumnData>> SettingsSt;
         private bool IsManipulating;
         private DataGridColumn ManipulatingColumn;
@@ -162,7 +162,7 @@ namespace OrderProcess {
                     ColumnDatas.Add(columnData);
                 }
                 SettingsSt.SaveObject();
-                Messenger.Default.Send("SaveColumnSettingsGrid");
+                Messenger.Default.Send("SwitchToolTip");
             }
         }
 

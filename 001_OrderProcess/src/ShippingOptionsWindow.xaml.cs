@@ -6,7 +6,6 @@ using OrderProcess.ViewModel;
 using GetOrdersLibrary;
 using OrderProcess.Helpers;
 using System.Windows.Interactivity;
-using Mairegger.Printing;
 using System.Net.NetworkInformation;
 
 namespace OrderProcess

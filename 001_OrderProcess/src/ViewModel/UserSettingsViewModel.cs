@@ -195,9 +195,15 @@ namespace OrderProcess.ViewModel
             this.Days = int.TryParse(Settings.Default.Days, out days) ? days : 1;
         }
 
-        public void Save()
+        /// <summary>
+        /// Saves only settings that pass ValidateModelFromAccountActivePage, and tells whether
+        /// they did.
+        /// </summary>
+        public bool Save()
         {
-            
+            if (!ValidateModelFromAccountActivePage())
+                return false;
+
             Settings.Default.UserID = this.UserID;
             Settings.Default.Password = this.Password;
             Settings.Default.SellerID = SellerID;
@@ -211,6 +217,7 @@ namespace OrderProcess.ViewModel
                 order.SetPackageDefaultValue(Settings.Default.PackageWeight);
 
             Settings.Default.Save();
+            return true;
         }
 
         public void InitWithModel(UserSettingsViewModel m)

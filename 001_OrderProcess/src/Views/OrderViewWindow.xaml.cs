@@ -19,6 +19,7 @@ namespace OrderProcess.Views
     using Interface.Model;
     using OrderProcess.ViewModel;
     using Properties;
+    using Xceed.Wpf.Toolkit;
 
     /// <summary>
     /// Main application window
@@ -57,7 +58,7 @@ namespace OrderProcess.Views
             // starting filter.
             r[0].IsChecked = true;
 
-            ViewModelLocator.OrderViewModel.SetStatus("Ready");
+            ViewModelLocator.OrderViewModel.SetStatus("New");
 
             ReallySimpleLog.SetLogFilePath(StaticHolder.WorkingDirectory);
 
@@ -468,7 +469,7 @@ namespace OrderProcess.Views
         }
 
         /// <summary>
-        /// Clear the select when data refreshed
+        /// Clear the select when data refreshed, and the message line when the view model clears it
         /// </summary>
         /// <param name="m">Msg</param>
         private void ClearSelection(string m)
@@ -476,6 +477,10 @@ namespace OrderProcess.Views
             if (m == "refreshOrders")
             {
                 this.dg.ClearSelection();
+            }
+            else if (m == "ClearUIMessage")
+            {
+                this.target_Clicked(null, null);
             }
         }
 

@@ -60,12 +60,12 @@ namespace OrderProcess.Views
             }
             else
             {
-                // Descending swaps the checks so unparsable suffixes still go to the end rather
-                // than the front.
+                // Descending keeps the same checks so unparsable suffixes still go to the end
+                // rather than the front.
                 long num;
-                if (!long.TryParse(y3, out num))
-                    return 1;
                 if (!long.TryParse(x3, out num))
+                    return 1;
+                if (!long.TryParse(y3, out num))
                     return -1;
 
                 long i = long.Parse(y3);

@@ -7,7 +7,6 @@ using OrderProcess.ViewModel;
 
 
 using Interface.Model;
-using Interface.Service;
 using Interface.Utils;
 
 namespace Shipment.Util

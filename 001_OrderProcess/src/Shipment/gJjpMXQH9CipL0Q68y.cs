@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+using Interface.Model;
+using Interface.Utils;
+using Shipment.Util;
+
+namespace VHUsCI6tEJHad8sZQm
+{
+    /// <summary>
+    /// Writes the input file DAZzle is started with: the layout, the output file DAZzle writes its
+    /// results to, and one package per order.
+    /// </summary>
+    public class gJjpMXQH9CipL0Q68y
+    {
+        readonly string inputFileName;
+        readonly string layoutFileName;
+        readonly string outputFileName;
+
+        public gJjpMXQH9CipL0Q68y(string inputToDazzleXmlFileName, string layoutFileName, string dazzleOutputXmlFileName)
+        {
+            this.inputFileName = inputToDazzleXmlFileName;
+            this.layoutFileName = layoutFileName;
+            this.outputFileName = dazzleOutputXmlFileName;
+        }
+
+        /// <summary>
+        /// A label run prints the packages and asks for their tracking numbers; otherwise DAZzle
+        /// only verifies the addresses.
+        /// </summary>
+        public void RkTOzNOcAl(List<Orders> orders, bool isgetTrackingNumber)
+        {
+            new XDocument(new XElement("DAZzle",
+                new XAttribute("Layout", layoutFileName),
+                new XAttribute("OutputFile", outputFileName),
+                new XAttribute("Start", isgetTrackingNumber ? "PRINTING" : "VERIFY"),
+                new XAttribute("Prompt", "NO"),
+                orders.Select((order, i) => new XElement("Package", new XAttribute("ID", i + 1),
+                    new XElement("ReferenceID", order.OrderNumber),
+                    new XElement("MailClass", DAZzle.ConvertToMailClass(order.ShippingMethod)),
+                    new XElement("PackageType", order.SelectedPackage.DazzleFormat),
+                    new XElement("WeightOz", WeightOz(order).ToString(CultureInfo.InvariantCulture)),
+                    new XElement("Services", new XAttribute("SignatureConfirmation", order.SignatureConfirmation ? "ON" : "OFF"), new XAttribute("InsuredMail", order.ShippingInsurance ? "ON" : "OFF")),
+                    new XElement("Value", order.InsuranceAmount.ToString(CultureInfo.InvariantCulture)),
+                    new XElement("Description", order.OrderItems.Select(item => item.Title).FirstOrDefault()),
+                    new XElement("ToName", (order.ReceiverFirstName + " " + order.ReceiverLastName).Trim()),
+                    new XElement("ToAddress1", order.ShipFirstAddress),
+                    new XElement("ToAddress2", order.ShipSecondAddress),
+                    new XElement("ToAddress3", order.ShipThirdAddress),
+                    new XElement("ToCity", order.ShipCity),
+                    new XElement("ToState", order.ShipStateOrRegion),
+                    new XElement("ToPostalCode", order.ShipPostalCode),
+                    new XElement("ToCountry", order.CountryCode),
+                    new XElement("ToEMail", order.BuyerEMail))))).Save(inputFileName);
+        }
+
+        /// <summary>
+        /// Orders from a download, as LabelXmlExporter.ToOrders converts them.
+        /// </summary>
+        public static ObservableCollection<Orders> yEE0smL1Wo(OrdersType ordersType)
+        {
+            return LabelXmlExporter.ToOrders(ordersType);
+        }
+
+        /// <summary>
+        /// The order's weight in ounces with the package weight (pounds) added.
+        /// </summary>
+        static decimal WeightOz(Orders order)
+        {
+            decimal weight = order.WeightLB.Weight.GetValueOrDefault();
+            decimal pounds = order.WeightLB.Unit.ToLower().Contains("lb") ? weight : weight / 16;
+            return (pounds + order.PackageWeight.GetValueOrDefault()) * 16;
+        }
+    }
+}
