@@ -513,7 +513,7 @@ namespace OrderProcess.ViewModel
             {
                 Log.LogError("label print processor failed:", ex, Settings.Default.UserID);
                 ReallySimpleLog.WriteLog(ex);
-                this.IsError = false;
+                this.IsError = true;
                 this.UIMessage = ex.Message;
             }
         }
