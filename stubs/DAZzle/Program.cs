@@ -78,14 +78,15 @@ namespace DAZzle
         }
 
         /// <summary>
-        /// A 22-digit number from the mail class, the ZIP code and the order's reference, ending in
-        /// a mod-10 check digit.
+        /// A 22-digit number from the mail class and the last digits of the ZIP code and the order's
+        /// reference, ending in a mod-10 check digit.
         /// </summary>
         static string TrackingNumber(XElement package)
         {
             string mailClass = (string)package.Element("MailClass") ?? "";
             string digits = new string(((string)package.Element("ToPostalCode") + (string)package.Element("ReferenceID")).Where(char.IsDigit).ToArray());
-            string body = ("94" + string.Concat(mailClass.Take(2).Select(c => c % 10)) + digits + "000000000000000000").Substring(0, 21);
+            digits = new string('0', 17) + digits;
+            string body = "94" + string.Concat((mailClass + "  ").Take(2).Select(c => c % 10)) + digits.Substring(digits.Length - 17);
             int sum = body.Select((c, i) => (c - '0') * (i % 2 == 0 ? 3 : 1)).Sum();
             return body + (10 - sum % 10) % 10;
         }

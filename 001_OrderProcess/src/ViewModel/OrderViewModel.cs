@@ -63,7 +63,7 @@ namespace OrderProcess.ViewModel
         ListCollectionView ordersCV;
         List<Orders> packSlipPrintOrders;
         List<Orders> pickListPrintOrders;
-        List<Orders> selectedOrders;
+        List<Orders> selectedOrders = new List<Orders>();
         Version currentVersion;
         List<string> shippingDates;
         int dateAdvance;
