@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using ProxyUtilExample;
 using ProxyUtilLibrary;
 using Xunit;
@@ -20,9 +19,9 @@ namespace Tests
         [Fact]
         public void CallWithFailover_AnswersFromLiveUrlAfterDeadOne()
         {
-            using (var host = new WordCountHost(FreePort()))
+            using (var host = new WordCountHost(WordCountHost.FreePort()))
             {
-                ProxyController<FailoverProxy>.RegisterWsUrls(new[] { "http://127.0.0.1:" + FreePort() + "/WordCount.asmx", host.Url });
+                ProxyController<FailoverProxy>.RegisterWsUrls(new[] { "http://127.0.0.1:" + WordCountHost.FreePort() + "/WordCount.asmx", host.Url });
                 for (int i = 0; i < 4; i++)
                 {
                     FailoverProxy proxy = null;
@@ -80,15 +79,6 @@ namespace Tests
             var other = Assert.Throws<WebException>(() => ProxyController<NoInternetProxy>.CallWsWithFailover<int>(ref proxy,
                 () => throw new WebException("The operation has timed out")));
             Assert.Equal("The operation has timed out", other.Message);
-        }
-
-        static int FreePort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
         }
     }
 }

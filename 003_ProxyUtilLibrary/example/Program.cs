@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using ProxyUtilLibrary;
 
 namespace ProxyUtilExample
@@ -14,9 +12,9 @@ namespace ProxyUtilExample
         static void Main(string[] args)
         {
             string text = args.Length > 0 ? string.Join(" ", args) : "one two three";
-            using (var host = new WordCountHost(FreePort()))
+            using (var host = new WordCountHost(WordCountHost.FreePort()))
             {
-                string deadUrl = string.Format("http://127.0.0.1:{0}/WordCount.asmx", FreePort());
+                string deadUrl = string.Format("http://127.0.0.1:{0}/WordCount.asmx", WordCountHost.FreePort());
                 ProxyController<WordCountProxy>.RegisterWsUrls(new[] { deadUrl, host.Url });
                 Console.WriteLine("Registered: {0} (nothing answers), {1}", deadUrl, host.Url);
 
@@ -24,15 +22,6 @@ namespace ProxyUtilExample
                 int words = ProxyController<WordCountProxy>.CallWsWithFailover(ref proxy, () => proxy.CountWords(text));
                 Console.WriteLine("Answered by {0}: \"{1}\" has {2} words", proxy.Url, text, words);
             }
-        }
-
-        static int FreePort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Web.Services;
 using System.Web.Services.Description;
@@ -75,6 +76,18 @@ namespace ProxyUtilExample
         public void Dispose()
         {
             listener.Close();
+        }
+
+        /// <summary>
+        /// A port of 127.0.0.1 that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            return port;
         }
     }
 }

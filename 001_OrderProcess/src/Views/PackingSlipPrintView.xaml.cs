@@ -1,24 +1,13 @@
-using System;
-using System.Windows;
-
 namespace OrderProcess.Views
 {
     /// <summary>
-    /// Shows the packing slips of OrderViewModel.PackSlipPrintOrders; Print hands on to OnPrint.
+    /// Shows the packing slips of OrderViewModel.PackSlipPrintOrders before they are printed.
     /// </summary>
-    public partial class PackingSlipPrintView : Window
+    public partial class PackingSlipPrintView : PrintView
     {
         public PackingSlipPrintView()
         {
             InitializeComponent();
-        }
-
-        public Action OnPrint { get; set; }
-
-        private void btnPrint_Click(object sender, RoutedEventArgs e)
-        {
-            OnPrint();
-            DialogResult = true;
         }
     }
 }

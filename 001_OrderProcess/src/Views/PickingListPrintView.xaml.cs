@@ -1,24 +1,13 @@
-using System;
-using System.Windows;
-
 namespace OrderProcess.Views
 {
     /// <summary>
-    /// Shows the picking list of OrderViewModel.PickListPrintOrders; Print hands on to OnPrint.
+    /// Shows the picking list of OrderViewModel.PickListPrintOrders before they are printed.
     /// </summary>
-    public partial class PickingListPrintView : Window
+    public partial class PickingListPrintView : PrintView
     {
         public PickingListPrintView()
         {
             InitializeComponent();
-        }
-
-        public Action OnPrint { get; set; }
-
-        private void btnPrint_Click(object sender, RoutedEventArgs e)
-        {
-            OnPrint();
-            DialogResult = true;
         }
     }
 }
