@@ -9,16 +9,17 @@ using OrderProcess.ViewModel;
 namespace OrderProcess.Helpers
 {
     /// <summary>
-    /// Prints the packing slips of PackSlipPrintOrders, one order a page, through the print
-    /// dialog.
+    /// Prints pages of views through the print dialog; each page stacks its views from the top.
     /// </summary>
-    public class PackSlipPrintProcessor
+    public abstract class PrintProcessor
     {
-        readonly OrderViewModel viewModel;
+        protected readonly OrderViewModel viewModel;
+        readonly string title;
 
-        public PackSlipPrintProcessor(OrderViewModel viewModel)
+        protected PrintProcessor(OrderViewModel viewModel, string title)
         {
             this.viewModel = viewModel;
+            this.title = title;
         }
 
         public void PrintDocument()
@@ -29,58 +30,8 @@ namespace OrderProcess.Helpers
                 return;
             }
 
-            var pages = viewModel.PackSlipPrintOrders.Select(order => new List<FrameworkElement> { new PackingSlipItemView { DataContext = order, FontSize = viewModel.PackSlipPrintFontSize } });
-            dialog.PrintDocument(PrintPages.Layout(pages, dialog).DocumentPaginator, "Packing slips");
-        }
-    }
-
-    /// <summary>
-    /// Prints PickListPrintOrders through the print dialog, as many orders a page as their laid
-    /// out heights (PickListItemDifinition.Heights) allow.
-    /// </summary>
-    public class PickListPrintProcessor
-    {
-        readonly OrderViewModel viewModel;
-
-        public PickListPrintProcessor(OrderViewModel viewModel)
-        {
-            this.viewModel = viewModel;
-        }
-
-        public void PrintDocument()
-        {
-            var dialog = new PrintDialog();
-            if (dialog.ShowDialog() != true)
-            {
-                return;
-            }
-
-            var pages = new List<List<FrameworkElement>>();
-            double used = double.MaxValue;
-            foreach (var order in viewModel.PickListPrintOrders)
-            {
-                double height = PickListItemDifinition.Heights.Where(k => k.Key == order).Select(k => k.Value).FirstOrDefault();
-                if (used + height > dialog.PrintableAreaHeight)
-                {
-                    pages.Add(new List<FrameworkElement>());
-                    used = 0;
-                }
-                pages.Last().Add(new PickListItemView { DataContext = order, FontSize = viewModel.PickListPrintFontSize });
-                used += height;
-            }
-            dialog.PrintDocument(PrintPages.Layout(pages, dialog).DocumentPaginator, "Picking list");
-        }
-    }
-
-    static class PrintPages
-    {
-        /// <summary>
-        /// A document with one page for each list of views, stacked from the page's top.
-        /// </summary>
-        public static FixedDocument Layout(IEnumerable<List<FrameworkElement>> pages, PrintDialog dialog)
-        {
             var document = new FixedDocument();
-            foreach (var views in pages)
+            foreach (var views in Pages(dialog.PrintableAreaHeight))
             {
                 var panel = new StackPanel { Width = dialog.PrintableAreaWidth };
                 views.ForEach(view => panel.Children.Add(view));
@@ -88,7 +39,55 @@ namespace OrderProcess.Helpers
                 page.Children.Add(panel);
                 document.Pages.Add(new PageContent { Child = page });
             }
-            return document;
+            dialog.PrintDocument(document.DocumentPaginator, title);
+        }
+
+        protected abstract IEnumerable<List<FrameworkElement>> Pages(double pageHeight);
+    }
+
+    /// <summary>
+    /// Prints the packing slips of PackSlipPrintOrders, one order a page.
+    /// </summary>
+    public class PackSlipPrintProcessor : PrintProcessor
+    {
+        public PackSlipPrintProcessor(OrderViewModel viewModel)
+            : base(viewModel, "Packing slips")
+        {
+        }
+
+        protected override IEnumerable<List<FrameworkElement>> Pages(double pageHeight)
+        {
+            return viewModel.PackSlipPrintOrders.Select(order => new List<FrameworkElement> { new PackingSlipItemView { DataContext = order, FontSize = viewModel.PackSlipPrintFontSize } });
+        }
+    }
+
+    /// <summary>
+    /// Prints PickListPrintOrders, as many orders a page as their laid out heights
+    /// (PickListItemDifinition.Heights) allow.
+    /// </summary>
+    public class PickListPrintProcessor : PrintProcessor
+    {
+        public PickListPrintProcessor(OrderViewModel viewModel)
+            : base(viewModel, "Picking list")
+        {
+        }
+
+        protected override IEnumerable<List<FrameworkElement>> Pages(double pageHeight)
+        {
+            var pages = new List<List<FrameworkElement>>();
+            double used = double.MaxValue;
+            foreach (var order in viewModel.PickListPrintOrders)
+            {
+                double height = PickListItemDifinition.Heights.Where(k => k.Key == order).Select(k => k.Value).FirstOrDefault();
+                if (used + height > pageHeight)
+                {
+                    pages.Add(new List<FrameworkElement>());
+                    used = 0;
+                }
+                pages.Last().Add(new PickListItemView { DataContext = order, FontSize = viewModel.PickListPrintFontSize });
+                used += height;
+            }
+            return pages;
         }
     }
 }
