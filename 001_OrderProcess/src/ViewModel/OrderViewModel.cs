@@ -79,9 +79,9 @@ namespace OrderProcess.ViewModel
             this.Status = OrderStatus.All;
             this.UserSettingsViewModel = new UserSettingsViewModel();
             this.UserSettingsViewModel.Init();
-            // The first account type in the list is treated as the standard account. The same
+            // The second account type in the list ("Standard") is the standard account. The same
             // comparison is repeated after the account settings dialog.
-            this.IsStandartAccount = this.UserSettingsViewModel.SelectedAccountType == this.UserSettingsViewModel.AccountTypes[0];
+            this.IsStandartAccount = this.UserSettingsViewModel.SelectedAccountType == this.UserSettingsViewModel.AccountTypes[1];
             MakeDateList();
             Invoke();
             this._ordersService = new GetOrdersLibrary.OrdersService();
@@ -968,7 +968,7 @@ namespace OrderProcess.ViewModel
                 this._ordersService.SetAccount(tempVewModel.UserID, tempVewModel.Password, tempVewModel.SellerID, tempVewModel.MarketPlaceID);
                 tempVewModel.Save();
                 this.UserSettingsViewModel.InitWithModel(tempVewModel);
-                this.IsStandartAccount = tempVewModel.SelectedAccountType == tempVewModel.AccountTypes[0];
+                this.IsStandartAccount = tempVewModel.SelectedAccountType == tempVewModel.AccountTypes[1];
             }
         }
 
@@ -1194,7 +1194,7 @@ namespace OrderProcess.ViewModel
                 StartInfo =
                 {
                     FileName =  DazzleExePath,
-                    Arguments = inputToDazzleXmlFileName,
+                    Arguments = "\"" + inputToDazzleXmlFileName + "\"",
                 }
             };
 
@@ -1386,24 +1386,24 @@ namespace OrderProcess.ViewModel
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetWeightColumnUnit()
         {
-            // Units are rewritten to match the weight column header: "ounce" turns lb entries into
-            // oz, and "pound" turns oz entries into lb. Orders whose unit already matches are left
+            // Units are rewritten to match the weight column header: "Oz" turns lb entries into
+            // oz, and "Lbs" turns oz entries into lb. Orders whose unit already matches are left
             // alone.
-            if (Settings.Default.WeightColumnHeader.ToLower().Contains("ounce") && this.Orders.Any(x => x.WeightLB.Unit.ToLower().Contains("lb")))
+            if (Settings.Default.WeightColumnHeader.ToLower().Contains("oz") && this.Orders.Any(x => x.WeightLB.Unit.ToLower().Contains("lb")))
             {
                 foreach (var item in this.Orders.Where(c => c.WeightLB.Unit.ToLower().Contains("lb")))
                 {
                     item.WeightLB.Unit = "oz";
-                    item.WeightLB.Weight = item.WeightLB.Weight / 16;
+                    item.WeightLB.Weight = item.WeightLB.Weight * 16;
                 }
             }
 
-            if (Settings.Default.WeightColumnHeader.ToLower().Contains("pound") && this.Orders.Any(x => x.WeightLB.Unit.ToLower().Contains("oz")))
+            if (Settings.Default.WeightColumnHeader.ToLower().Contains("lbs") && this.Orders.Any(x => x.WeightLB.Unit.ToLower().Contains("oz")))
             {
                 foreach (var item in this.Orders.Where(c => c.WeightLB.Unit.ToLower().Contains("oz")))
                 {
                     item.WeightLB.Unit = "lb";
-                    item.WeightLB.Weight = item.WeightLB.Weight * 16;
+                    item.WeightLB.Weight = item.WeightLB.Weight / 16;
                 }
             }
 
