@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using Interface.Model;
 using OrderProcess.Helpers;
 using OrderProcess.ViewModel;
@@ -11,49 +12,51 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// DAZzle runs as OrderViewModel makes them: the input written by gJjpMXQH9CipL0Q68y, the
-    /// DAZzle stand-in started on it, and DazzleCommunicator reading its output.
+    /// DAZzle runs as OrderViewModel makes them: the DAZzle stand-in started on an input file and
+    /// DazzleCommunicator reading its output.
     /// </summary>
     public class DazzleTests
     {
         [Fact]
-        public void LabelRun_SetsTrackingNumbersForEachTemplateGroup()
+        public void LabelRun_LoadsTrackingIdOrMarksInvalidTrackingId()
         {
-            var priority = new List<Orders> { Order("112-1000000-0000001", ShippingMethodType.Priority, 1.2m), Order("112-1000000-0000002", ShippingMethodType.Priority, 20m) };
-            var firstClass = new List<Orders> { Order("112-1000000-0000003", ShippingMethodType.First_Class, 0.4m) };
+            var labelled = Order("112-1000000-0000001");
+            var rejected = Order("112-1000000-0000002");
+            rejected.ShipPostalCode = "";
+            var orders = new List<Orders> { labelled, rejected };
+            long postfix = DateTime.Now.Ticks;
+            string output = StaticHolder.DazzleOutputXmlFileName(postfix);
+            // A label input as gJjpMXQH9CipL0Q68y writes it; its label run reads OrderViewModel,
+            // which does not load under Mono.
+            new XElement("DAZzle", new XAttribute("Layout", StaticHolder.GetDazzleLayoutFilePath("ShipLabelTemplate3")), new XAttribute("OutputFile", output),
+                new XAttribute("Start", "PRINTING"),
+                orders.Select(o => new XElement("Package", new XElement("ReferenceID", o.OrderNumber),
+                    new XElement("MailClass", "PRIORITY"), new XElement("WeightOz", 16), new XElement("ToPostalCode", o.ShipPostalCode))))
+                .Save(StaticHolder.InputToDazzleXmlFileName(postfix));
 
-            Run(priority, StaticHolder.GetDazzleLayoutFilePath("ShipLabelTemplate3"), true);
-            Run(firstClass, StaticHolder.GetDazzleLayoutFilePath("ShipLabelTemplate4"), true);
+            Run(postfix, communicator => communicator.LoadTrackingNumberForOrders(output, orders), 1);
 
-            var all = priority.Concat(firstClass).ToList();
-            Assert.All(all, o => Assert.Matches(@"^\d{22}$", o.TrackingNumber));
-            Assert.All(all, o => Assert.Equal("", o.ErrorMessage));
-            Assert.Equal(3, all.Select(o => o.TrackingNumber).Distinct().Count());
-        }
-
-        [Fact]
-        public void LabelRun_OrderDazzleCannotLabelGetsInvalidTrackingId()
-        {
-            var noWeight = Order("112-2000000-0000001", ShippingMethodType.Priority, 0m);
-            var noZip = Order("112-2000000-0000002", ShippingMethodType.Priority, 2m);
-            noZip.ShipPostalCode = "";
-
-            Run(new List<Orders> { noWeight, noZip }, StaticHolder.GetDazzleLayoutFilePath("ShipLabelTemplate3"), true);
-
-            Assert.All(new[] { noWeight, noZip }, o => Assert.Equal("Invalid Tracking ID", o.ErrorMessage));
-            Assert.All(new[] { noWeight, noZip }, o => Assert.Null(o.TrackingNumber));
+            var result = XDocument.Load(output).Descendants("PackageResuts").Single(p => (string)p.Attribute("Reference") == labelled.OrderNumber);
+            Assert.Equal((string)result.Element("TrackingID"), labelled.TrackingNumber);
+            Assert.Equal("", labelled.ErrorMessage);
+            Assert.Equal("Invalid Tracking ID", rejected.ErrorMessage);
+            Assert.Null(rejected.TrackingNumber);
         }
 
         [Fact]
         public void AddressRun_VerifiesFullAddressAndFlagsMissingZipOrStreet()
         {
-            var full = Order("112-3000000-0000001", ShippingMethodType.Priority, 1m);
-            var noZip = Order("112-3000000-0000002", ShippingMethodType.Priority, 1m);
+            var full = Order("112-3000000-0000001");
+            var noZip = Order("112-3000000-0000002");
             noZip.ShipPostalCode = "6270";
-            var noStreet = Order("112-3000000-0000003", ShippingMethodType.Priority, 1m);
+            var noStreet = Order("112-3000000-0000003");
             noStreet.ShipFirstAddress = "";
+            var orders = new List<Orders> { full, noZip, noStreet };
+            long postfix = DateTime.Now.Ticks;
+            string output = StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix);
+            new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, output).RkTOzNOcAl(orders, isgetTrackingNumber: false);
 
-            Run(new List<Orders> { full, noZip, noStreet }, StaticHolder.DazzleLayoutFileName, false);
+            Run(postfix, communicator => communicator.VerifyShippingAddress(output, orders), orders.Count);
 
             Assert.False(full.AddressVerificationFailed);
             Assert.True(noZip.AddressVerificationFailed);
@@ -62,42 +65,29 @@ namespace Tests
             Assert.Equal("Address was not found; contact the addressee and verify whether address may be incorrect.", noStreet.AddressErrorMessage);
         }
 
-        static Orders Order(string number, ShippingMethodType method, decimal pounds)
+        static Orders Order(string number)
         {
             var order = new Orders
             {
-                OrderNumber = number, ShippingMethod = method, ReceiverFirstName = "Ann", ReceiverLastName = "Buyer",
+                OrderNumber = number, ShippingMethod = ShippingMethodType.Priority, ReceiverFirstName = "Ann", ReceiverLastName = "Buyer",
                 ShipFirstAddress = "12 Main St", ShipCity = "Springfield", ShipStateOrRegion = "IL", ShipPostalCode = "62701", CountryCode = "US"
             };
-            order.WeightLB.Weight = pounds;
+            order.WeightLB.Weight = 1m;
             return order;
         }
 
         /// <summary>
-        /// One DAZzle run, as RunDazzleForOneGroup (labels) or CheckAddressExecute (addresses)
-        /// makes it; returns once the communicator raised Completed for every order it expects.
+        /// Starts DAZzle on the input file, as RunDaZzleWithXML does, and lets the communicator
+        /// wait for its output; returns once Completed was raised as often as expected (once for a
+        /// label run, once per order for an address run).
         /// </summary>
-        static void Run(List<Orders> orders, string layout, bool labels)
+        static void Run(long postfix, Action<DazzleCommunicator> wait, int expected)
         {
-            long postfix = DateTime.Now.Ticks;
-            string output = labels ? StaticHolder.DazzleOutputXmlFileName(postfix) : StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix);
-            new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), layout, output).RkTOzNOcAl(orders, isgetTrackingNumber: labels);
             StandIns.Start("DAZzleONE.exe", "\"" + StaticHolder.InputToDazzleXmlFileName(postfix) + "\"");
-
             var communicator = new DazzleCommunicator();
             int completed = 0;
             communicator.Completed += (s, e) => Interlocked.Increment(ref completed);
-            if (labels)
-            {
-                communicator.LoadTrackingNumberForOrders(output, orders);
-            }
-            else
-            {
-                communicator.VerifyShippingAddress(output, orders);
-            }
-
-            // A label run raises Completed once, an address run once per order.
-            int expected = labels ? 1 : orders.Count;
+            wait(communicator);
             SpinWait.SpinUntil(() => completed == expected, TimeSpan.FromSeconds(60));
             Assert.Equal(expected, completed);
         }

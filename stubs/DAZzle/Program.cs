@@ -2,7 +2,9 @@
 // addresses with. It reads the input XML named on its command line and writes the output file the
 // input names, in the shape DazzleCommunicator reads; no label is printed.
 //   Start="PRINTING": a PackageResuts element per package with its Reference, a TrackingCode and
-//   a TrackingID; a package without weight or ZIP code gets a TrackingCode without '-'.
+//   a TrackingID; a package without weight or ZIP code gets a TrackingCode without '-'. The line it
+//   prints names whether the run is a test print (Test="YES") and the ship date (DateAdvance days
+//   from today).
 //   Otherwise (address verification): a Package element per package with its ref and a
 //   PackageResult code: 22 without a street, 21 without a usable ZIP code, 25 without city or
 //   state, 31 for a full address.
@@ -40,7 +42,9 @@ namespace DAZzle
             string written = outputFile + ".tmp";
             output.Save(written);
             File.Move(written, outputFile);
-            Console.WriteLine("{0} {1} package(s) with layout {2} -> {3}", printing ? "Printed" : "Verified", packages.Count, Path.GetFileName(layout), outputFile);
+            string labels = !printing ? "" : string.Format(", {0}, ship date {1}", (string)input.Attribute("Test") == "YES" ? "test print" : "not a test print",
+                string.Join(", ", packages.Select(p => DateTime.Today.AddDays((int?)p.Element("DateAdvance") ?? 0).ToString("yyyy-MM-dd")).Distinct()));
+            Console.WriteLine("{0} {1} package(s) with layout {2}{3} -> {4}", printing ? "Printed" : "Verified", packages.Count, Path.GetFileName(layout), labels, outputFile);
             return 0;
         }
 
@@ -53,7 +57,7 @@ namespace DAZzle
 
             string trackingId = problem == null ? TrackingNumber(package) : "";
             string trackingCode = problem == null ? string.Join("-", Enumerable.Range(0, trackingId.Length / 4).Select(i => trackingId.Substring(i * 4, 4))) + "-" + trackingId.Substring(trackingId.Length / 4 * 4) : "REJECTED " + problem;
-            return new XElement("PackageResuts", new XAttribute("Reference", reference), new XAttribute("ID", (string)package.Attribute("ID")),
+            return new XElement("PackageResuts", new XAttribute("Reference", reference),
                 new XElement("TrackingCode", trackingCode),
                 new XElement("TrackingID", trackingId));
         }
@@ -78,13 +82,13 @@ namespace DAZzle
         }
 
         /// <summary>
-        /// A 22-digit number from the mail class and the last digits of the ZIP code and the order's
-        /// reference, ending in a mod-10 check digit.
+        /// A 22-digit number from the mail class and the last 17 digits of the order's reference,
+        /// ending in a mod-10 check digit.
         /// </summary>
         static string TrackingNumber(XElement package)
         {
             string mailClass = (string)package.Element("MailClass") ?? "";
-            string digits = new string(((string)package.Element("ToPostalCode") + (string)package.Element("ReferenceID")).Where(char.IsDigit).ToArray());
+            string digits = new string(((string)package.Element("ReferenceID") ?? "").Where(char.IsDigit).ToArray());
             digits = new string('0', 17) + digits;
             string body = "94" + string.Concat((mailClass + "  ").Take(2).Select(c => c % 10)) + digits.Substring(digits.Length - 17);
             int sum = body.Select((c, i) => (c - '0') * (i % 2 == 0 ? 3 : 1)).Sum();

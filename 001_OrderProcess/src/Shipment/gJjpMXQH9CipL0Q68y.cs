@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Interface.Model;
 using Interface.Utils;
+using OrderProcess.ViewModel;
 using Shipment.Util;
 
 namespace VHUsCI6tEJHad8sZQm
@@ -27,8 +29,8 @@ namespace VHUsCI6tEJHad8sZQm
         }
 
         /// <summary>
-        /// A label run prints the packages and asks for their tracking numbers; otherwise DAZzle
-        /// only verifies the addresses.
+        /// A label run prints the packages, as a test print or not and on the chosen shipping
+        /// date, and asks for their tracking numbers; otherwise DAZzle only verifies the addresses.
         /// </summary>
         public void RkTOzNOcAl(List<Orders> orders, bool isgetTrackingNumber)
         {
@@ -37,8 +39,10 @@ namespace VHUsCI6tEJHad8sZQm
                 new XAttribute("OutputFile", outputFileName),
                 new XAttribute("Start", isgetTrackingNumber ? "PRINTING" : "VERIFY"),
                 new XAttribute("Prompt", "NO"),
+                isgetTrackingNumber ? TestAttribute() : null,
                 orders.Select((order, i) => new XElement("Package", new XAttribute("ID", i + 1),
                     new XElement("ReferenceID", order.OrderNumber),
+                    isgetTrackingNumber ? DateAdvanceElement() : null,
                     new XElement("MailClass", DAZzle.ConvertToMailClass(order.ShippingMethod)),
                     new XElement("PackageType", order.SelectedPackage.DazzleFormat),
                     new XElement("WeightOz", WeightOz(order).ToString(CultureInfo.InvariantCulture)),
@@ -54,6 +58,24 @@ namespace VHUsCI6tEJHad8sZQm
                     new XElement("ToPostalCode", order.ShipPostalCode),
                     new XElement("ToCountry", order.CountryCode),
                     new XElement("ToEMail", order.BuyerEMail))))).Save(inputFileName);
+        }
+
+        /// <summary>
+        /// A label run is a test print or not, as OrderViewModel.IsTestPrint says.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static XAttribute TestAttribute()
+        {
+            return new XAttribute("Test", ViewModelLocator.OrderViewModel.IsTestPrint ? "YES" : "NO");
+        }
+
+        /// <summary>
+        /// Days from today to the shipping date chosen in the main window.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static XElement DateAdvanceElement()
+        {
+            return new XElement("DateAdvance", ViewModelLocator.OrderViewModel.DateAdvance);
         }
 
         /// <summary>
