@@ -69,10 +69,12 @@ namespace Tests
         }
 
         [Fact]
-        public void GetSDCardLocation_FailsWithoutRemovableDrive()
+        public void GetSDCardLocation_FailsWithoutDriveHoldingSignature()
         {
-            var ex = Assert.Throws<ApplicationException>(() => FileUtils.GetSDCardLocation("pda.sig"));
-            Assert.Equal("NO SD card is detected", ex.Message);
+            string signature = Guid.NewGuid() + ".sig";
+            var ex = Assert.Throws<ApplicationException>(() => FileUtils.GetSDCardLocation(signature));
+            bool removable = DriveInfo.GetDrives().Any(d => d.DriveType == DriveType.Removable && d.IsReady);
+            Assert.Equal(removable ? "SD card does not contain " + signature + "\r\nPlease use SD card from your PDA" : "NO SD card is detected", ex.Message);
         }
 
         [Fact]

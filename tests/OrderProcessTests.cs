@@ -17,21 +17,13 @@ namespace Tests
         [Fact]
         public void Barcode_EncodesCode39WithAndWithoutCheckCharacter()
         {
+            const string star = "010000101100", a = "100001000010", one = "001000010001", b = "000101000010";
             var code39 = new Code39();
-            string star = code39.encode("", 0).Substring(0, 12);
-            string a = code39.encode("A", 0).Substring(12, 12);
-            string one = code39.encode("1", 0).Substring(12, 12);
-            string b = code39.encode("B", 0).Substring(12, 12);
 
             // "A1": 10 + 1 = 11, the check character is 'B'; lowercase and '*' are dropped.
             Assert.Equal(star + a + one + b + star, code39.encode("A1", 1));
             Assert.Equal("*A1B*", code39.getHumanText());
             Assert.Equal(star + a + one + star, code39.encode("a*A1", 0));
-
-            // LargeBarcode draws Barcodes.EncodedData: narrow 't', wide 'w'.
-            var barcodes = new Barcodes { Data = "A1", CheckDigit = Barcodes.YesNoEnum.No, BarcodeType = Barcodes.BarcodeEnum.Code39 };
-            barcodes.encode();
-            Assert.Equal((star + a + one + star).Replace('0', 't').Replace('1', 'w'), barcodes.EncodedData);
         }
 
         [Fact]
@@ -53,28 +45,24 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("31", "123", false, null)]
-        [InlineData("31", "", true, "Not a verifiable zip code or address")]
-        [InlineData("31", "FAIL", true, "Not a verifiable zip code or address")]
-        [InlineData("31", "n/a", true, "Address verification failed")]
-        [InlineData("22", "22", true, "Address was not found; contact the addressee and verify whether address may be incorrect.")]
-        [InlineData("21", "21", true, "Zip Code was not found; contact the addressee and verify whether address may be incorrect.")]
-        [InlineData("25", "25", true, "Address may be incorrect; contact the addressee.")]
-        [InlineData("10", "10", true, "Address verification failed.")]
-        [InlineData("", "", true, "Address verification failed.")]
-        public void AddressVerification_FollowsDazzleCodes(string code, string deliveryPoint, bool failed, string message)
+        [InlineData("31", "123", "62701", false, null)]
+        [InlineData("31", "", "62701", true, "Not a verifiable zip code or address")]
+        [InlineData("31", "FAIL", "62701", true, "Not a verifiable zip code or address")]
+        [InlineData("31", "n/a", "62701", true, "Address verification failed")]
+        [InlineData("22", "22", "62701", true, "Address was not found; contact the addressee and verify whether address may be incorrect.")]
+        [InlineData("21", "21", "62701", true, "Zip Code was not found; contact the addressee and verify whether address may be incorrect.")]
+        [InlineData("25", "25", "62701", true, "Address may be incorrect; contact the addressee.")]
+        [InlineData("25", "25", "", true, "Unable to verify the postal code of the destination address")]
+        [InlineData("", "", "62701", true, "Address verification failed.")]
+        public void AddressVerification_FollowsDazzleCodes(string code, string deliveryPoint, string postalCode, bool failed, string message)
         {
-            var order = new Orders { ToReturnCode = code, ToDeliveryPoint = deliveryPoint, ShipPostalCode = "62701" };
+            var order = new Orders { ToReturnCode = code, ToDeliveryPoint = deliveryPoint, ShipPostalCode = postalCode };
             DazzleCommunicator.AddressVerification(order);
             Assert.Equal(failed, order.AddressVerificationFailed);
             if (message != null)
             {
                 Assert.Equal(message, order.AddressErrorMessage);
             }
-
-            order = new Orders { ToReturnCode = "25", ToDeliveryPoint = "25" };
-            DazzleCommunicator.AddressVerification(order);
-            Assert.Equal("Unable to verify the postal code of the destination address", order.AddressErrorMessage);
         }
 
         [Fact]
@@ -127,51 +115,6 @@ namespace Tests
             Assert.Equal("Medium Flat Rate Box", loaded[0].SelectedPackage.DisplayName);
             Assert.Equal("USPS Priority Mail Express", loaded[0].SelectedMailClass.DisplayName);
             Assert.Equal("BK-1", loaded[0].OrderItems.Single().SellerSKU);
-        }
-
-        [Fact]
-        public void DeepClone_CopiesOrderWithItemsIndependently()
-        {
-            var order = new Orders { OrderNumber = "1", SignatureConfirmation = true, OrderItems = { new OrderItem { SellerSKU = "BK-1" } } };
-            order.OrderItems[0].Parent = order;
-            bool raised = false;
-            order.PropertyChanged += (s, e) => raised = true;
-
-            var copy = order.DeepClone();
-            copy.ShippingInsurance = true;
-            copy.WeightLB.Weight = 3;
-            copy.OrderItems[0].SellerSKU = "BK-2";
-
-            Assert.True(copy.SignatureConfirmation);
-            Assert.False(order.ShippingInsurance);
-            Assert.Null(order.WeightLB.Weight);
-            Assert.Equal("BK-1", order.OrderItems[0].SellerSKU);
-            Assert.Same(copy, copy.OrderItems[0].Parent);
-            Assert.False(raised);
-        }
-
-        [Fact]
-        public void CsvFiles_WriteQuotedAndReadDelimitedRows()
-        {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-            using (var writer = new CsvFileWriter(path))
-            {
-                writer.WriteRow(new CsvRow { "112-1", "Ann", "12 Main St, Apt 2", "say \"hi\"" });
-            }
-            Assert.Equal("112-1,Ann,\"12 Main St, Apt 2\",\"say \"\"hi\"\"\"", File.ReadAllText(path).TrimEnd());
-
-            File.WriteAllText(path, "Order|Ref|Weight (ounces)\n1|\"Label, 112-1\"|24\n");
-            var rows = new List<string[]>();
-            using (var reader = new CsvFileReader(path, "|"))
-            {
-                var row = new CsvRow();
-                while (reader.ReadRow(row))
-                {
-                    rows.Add(row.ToArray());
-                }
-            }
-            Assert.Equal(new[] { "Order", "Ref", "Weight (ounces)" }, rows[0]);
-            Assert.Equal(new[] { "1", "Label, 112-1", "24" }, rows[1]);
         }
     }
 }

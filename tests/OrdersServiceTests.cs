@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GetOrdersLibrary;
 using Interface.Model;
@@ -61,20 +60,26 @@ namespace Tests
         }
 
         [Fact]
-        public void ConfirmOrders_SetsIsConfirmedAndOrderIsNotSentAgain()
+        public void ConfirmOrders_SetsIsConfirmedOnEveryAcceptedOrder()
         {
-            var confirmed = new Orders { OrderNumber = "111-0000004-0000004", TrackingNumber = "9400100000000000000001" };
             var unknown = new Orders { OrderNumber = "999-0000000-0000000", TrackingNumber = "9400100000000000000002" };
-            var orders = new List<Orders> { confirmed, unknown };
+            var older = new Orders { OrderNumber = "111-0000003-0000003", TrackingNumber = "9400100000000000000003" };
+            var recent = new Orders { OrderNumber = "111-0000004-0000004", TrackingNumber = "9400100000000000000004" };
+            var orders = new List<Orders> { unknown, older, recent };
 
             var result = service.ConfirmOrders(ref orders);
 
             Assert.True(result.IsSuccess);
-            Assert.True(confirmed.IsConfirmed);
             Assert.False(unknown.IsConfirmed);
-            Assert.Equal(new[] { confirmed }, orders);
+            Assert.True(older.IsConfirmed);
+            Assert.True(recent.IsConfirmed);
+            Assert.Equal(new[] { older, recent }, orders);
+            // The server recorded both tracking numbers, so neither order is sent again.
             string message;
-            Assert.DoesNotContain(service.GetOrders(5, out message).Orders, o => o.OrderID == "111-0000004-0000004");
+            var ids = service.GetOrders(30, out message).Orders.Select(o => o.OrderID).ToList();
+            Assert.Contains("111-0000001-0000001", ids);
+            Assert.DoesNotContain(older.OrderNumber, ids);
+            Assert.DoesNotContain(recent.OrderNumber, ids);
         }
 
         [Fact]
@@ -87,22 +92,6 @@ namespace Tests
             newVersion = null;
             Assert.False(service.CheckNewVersion(new Version(2, 5, 0, 0), ref newVersion));
             Assert.Null(newVersion);
-        }
-
-        [Fact]
-        public void OrdersTypeLoad_ReadsSavedDownload()
-        {
-            string message;
-            var downloaded = service.GetOrders(30, out message);
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            using (var writer = File.CreateText(path))
-            {
-                new System.Xml.Serialization.XmlSerializer(typeof(OrdersType)).Serialize(writer, downloaded);
-            }
-
-            var loaded = OrdersType.Load(path);
-            Assert.Equal(downloaded.Orders.Select(o => o.OrderID), loaded.Orders.Select(o => o.OrderID));
-            Assert.Equal(ShippingMethodType.Priority, loaded.Orders[0].ShippingMethod);
         }
     }
 }

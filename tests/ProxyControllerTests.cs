@@ -21,14 +21,20 @@ namespace Tests
         {
             using (var host = new WordCountHost(WordCountHost.FreePort()))
             {
-                ProxyController<FailoverProxy>.RegisterWsUrls(new[] { "http://127.0.0.1:" + WordCountHost.FreePort() + "/WordCount.asmx", host.Url });
-                for (int i = 0; i < 4; i++)
+                string dead = "http://127.0.0.1:" + WordCountHost.FreePort() + "/WordCount.asmx";
+                ProxyController<FailoverProxy>.RegisterWsUrls(new[] { dead, host.Url });
+                // Each call starts on a random URL: call until one has started on the dead URL.
+                List<string> tried;
+                do
                 {
+                    tried = new List<string>();
                     FailoverProxy proxy = null;
-                    int words = ProxyController<FailoverProxy>.CallWsWithFailover(ref proxy, () => proxy.CountWords("pick pack and ship"));
+                    int words = ProxyController<FailoverProxy>.CallWsWithFailover(ref proxy, () => { tried.Add(proxy.Url); return proxy.CountWords("pick pack and ship"); });
                     Assert.Equal(4, words);
                     Assert.Equal(host.Url, proxy.Url);
                 }
+                while (tried[0] != dead);
+                Assert.Equal(new[] { dead, host.Url }, tried);
             }
         }
 

@@ -60,10 +60,7 @@ namespace GetOrdersLibrary
             try
             {
                 var values = Account(userID, password, sellerID, marketPlaceID);
-                foreach (var order in orders)
-                {
-                    values.Add("order", order.OrderNumber + "," + order.TrackingNumber);
-                }
+                values.Add("orders", string.Join("\n", orders.Select(order => order.OrderNumber + "," + order.TrackingNumber)));
 
                 var accepted = Post("confirm", values).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 orders = orders.Where(o => accepted.Contains(o.OrderNumber)).ToList();

@@ -89,7 +89,7 @@ namespace OrderServer
                 case "orders":
                     return Orders(int.Parse(form["days"]));
                 case "confirm":
-                    return Confirm(form.GetValues("order") ?? new string[0]);
+                    return Confirm((form["orders"] ?? "").Split('\n'));
                 default:
                     status = 404;
                     return "Not found: " + path;
@@ -108,7 +108,7 @@ namespace OrderServer
         }
 
         /// <summary>
-        /// Records each "orderId,trackingNumber" of a known, unconfirmed order in the orders file
+        /// Records each "orderId,trackingNumber" line of a known, unconfirmed order in the orders file
         /// and answers the accepted order ids, one a line.
         /// </summary>
         static string Confirm(string[] confirmations)

@@ -31,7 +31,6 @@ namespace Interface.Model
         Shipped,
         Confirmed,
         Canceled,
-        Ready,
         All
     }
 }

@@ -10,7 +10,6 @@ namespace OrderProcess.Helpers
     /// </summary>
     public class CsvRow : List<string>
     {
-        public string LineText { get; set; }
     }
 
     /// <summary>
@@ -25,8 +24,7 @@ namespace OrderProcess.Helpers
 
         public void WriteRow(CsvRow row)
         {
-            row.LineText = string.Join(",", row.Select(Quote));
-            WriteLine(row.LineText);
+            WriteLine(string.Join(",", row.Select(Quote)));
         }
 
         static string Quote(string value)
@@ -54,8 +52,8 @@ namespace OrderProcess.Helpers
         /// </summary>
         public bool ReadRow(CsvRow row)
         {
-            row.LineText = ReadLine();
-            if (row.LineText == null)
+            string line = ReadLine();
+            if (line == null)
             {
                 return false;
             }
@@ -63,7 +61,6 @@ namespace OrderProcess.Helpers
             row.Clear();
             var value = new StringBuilder();
             bool quoted = false;
-            string line = row.LineText;
             for (int i = 0; i < line.Length; i++)
             {
                 if (line[i] == '"' && (quoted || value.Length == 0))
