@@ -57,6 +57,11 @@ namespace Tests
             Assert.Equal(2, result);
             Assert.Equal(2, urls.Count);
             Assert.NotEqual(urls[0], urls[1]);
+
+            // Every result judged failed: the last one comes back once the retries are used up.
+            urls.Clear();
+            int last = ProxyController<ResultCheckProxy>.CallWsWithFailover(ref proxy, () => { urls.Add(proxy.Url); return urls.Count; }, r => true);
+            Assert.Equal(7, last); // the first address, then 2 retries per registered address
         }
 
         [Fact]

@@ -200,6 +200,8 @@ namespace ProxyUtilLibrary
 								throw lastException; // No other idea what the last exception is, so just rethrow as-is.
 							}
 						}
+						// Every try was judged failed without an exception: the last result is returned.
+						return result;
 					}
 				}
 			}
