@@ -127,12 +127,20 @@ namespace Tests
                 Assert.Equal(record.Sku, loaded.Sku);
                 Assert.Equal(4, loaded.Quantity);
             }
+
+            // An object XmlSerializer cannot write is reported, not taken as saved.
+            Assert.Throws<InvalidOperationException>(() => FileUtils.SaveObj(new TaggedRecord()));
         }
 
         public class Record
         {
             public string Sku { get; set; }
             public int Quantity { get; set; }
+        }
+
+        public class TaggedRecord
+        {
+            public System.Collections.Generic.Dictionary<string, string> Tags { get; set; }
         }
     }
 }

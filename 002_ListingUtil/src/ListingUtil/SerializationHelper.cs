@@ -56,6 +56,8 @@ namespace ListingUtil
             }
             catch (Exception)
             {
+                // The caller is told the object was not saved.
+                throw;
             }
         }
 
