@@ -51,18 +51,34 @@ namespace Tests
             noZip.ShipPostalCode = "6270";
             var noStreet = Order("112-3000000-0000003");
             noStreet.ShipFirstAddress = "";
-            var orders = new List<Orders> { full, noZip, noStreet };
+            var noHouseNumber = Order("112-3000000-0000004");
+            noHouseNumber.ShipFirstAddress = "Main St";
+            var orders = new List<Orders> { full, noZip, noStreet, noHouseNumber };
             long postfix = DateTime.Now.Ticks;
             string output = StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix);
             new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, output).RkTOzNOcAl(orders, isgetTrackingNumber: false);
 
-            Run(postfix, communicator => communicator.VerifyShippingAddress(output, orders), orders.Count);
+            Run(postfix, communicator => communicator.VerifyShippingAddress(output, orders), 1);
 
             Assert.False(full.AddressVerificationFailed);
             Assert.True(noZip.AddressVerificationFailed);
             Assert.Equal("Zip Code was not found; contact the addressee and verify whether address may be incorrect.", noZip.AddressErrorMessage);
             Assert.True(noStreet.AddressVerificationFailed);
             Assert.Equal("Address was not found; contact the addressee and verify whether address may be incorrect.", noStreet.AddressErrorMessage);
+            Assert.True(noHouseNumber.AddressVerificationFailed);
+            Assert.Equal("Not a verifiable zip code or address", noHouseNumber.AddressErrorMessage);
+
+            // Stopped before DAZzle wrote its output, the wait ends and a file written later is not read.
+            string late = StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix + 1);
+            var stopped = new DazzleCommunicator();
+            int loaded = 0;
+            stopped.Completed += (s, e) => loaded++;
+            stopped.VerifyShippingAddress(late, orders);
+            stopped.Stop(late);
+            Thread.Sleep(2000);
+            System.IO.File.Copy(output, late);
+            Thread.Sleep(3000);
+            Assert.Equal(0, loaded);
         }
 
         static Orders Order(string number)
@@ -78,8 +94,8 @@ namespace Tests
 
         /// <summary>
         /// Starts DAZzle on the input file, as RunDaZzleWithXML does, and lets the communicator
-        /// wait for its output; returns once Completed was raised as often as expected (once for a
-        /// label run, once per order for an address run).
+        /// wait for its output; returns once Completed was raised as often as expected (once per
+        /// output file).
         /// </summary>
         static void Run(long postfix, Action<DazzleCommunicator> wait, int expected)
         {

@@ -54,6 +54,7 @@ namespace Tests
         [InlineData("25", "25", "62701", true, "Address may be incorrect; contact the addressee.")]
         [InlineData("25", "25", "", true, "Unable to verify the postal code of the destination address")]
         [InlineData("", "", "62701", true, "Address verification failed.")]
+        [InlineData("E1", "123", "62701", true, "Address verification failed.")]
         public void AddressVerification_FollowsDazzleCodes(string code, string deliveryPoint, string postalCode, bool failed, string message)
         {
             var order = new Orders { ToReturnCode = code, ToDeliveryPoint = deliveryPoint, ShipPostalCode = postalCode };
@@ -115,6 +116,19 @@ namespace Tests
             Assert.Equal("Medium Flat Rate Box", loaded[0].SelectedPackage.DisplayName);
             Assert.Equal("USPS Priority Mail Express", loaded[0].SelectedMailClass.DisplayName);
             Assert.Equal("BK-1", loaded[0].OrderItems.Single().SellerSKU);
+        }
+
+        [Fact]
+        public void AccountPassword_IsStoredEncrypted()
+        {
+            // The settings that UserSettingsViewModel.Save writes to the user's settings file.
+            var settingsType = typeof(DazzleCommunicator).Assembly.GetType("OrderProcess.Properties.Settings");
+            var settings = (System.Configuration.ApplicationSettingsBase)settingsType.GetProperty("Default").GetValue(null);
+            var password = settingsType.GetProperty("Password");
+            password.SetValue(settings, "pw1");
+
+            Assert.DoesNotContain("pw1", (string)settings["Password"]);
+            Assert.Equal("pw1", password.GetValue(settings));
         }
     }
 }

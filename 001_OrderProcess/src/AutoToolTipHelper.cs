@@ -30,6 +30,11 @@ namespace OrderProcess {
             });
         }
 
+        protected override void OnDetaching() {
+            Messenger.Default.Unregister<string>(this);
+            base.OnDetaching();
+        }
+
         private void ProccessToolTip() {
             var targetElement = AssociatedObject;
             var toolTip = ToolTipService.GetToolTip(targetElement) as ToolTip;

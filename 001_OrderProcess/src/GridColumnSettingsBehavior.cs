@@ -47,13 +47,14 @@ namespace OrderProcess {
         /// </summary>
         private void AssociatedObjectOnLoaded(object sender, RoutedEventArgs e) {
             var collectionProp = DependencyPropertyDescriptor.FromProperty(DataGrid.ItemsSourceProperty, typeof(DataGrid));
+            collectionProp.RemoveValueChanged(AssociatedObject, SetSettingsAfterCollectionLoaded);
             collectionProp.AddValueChanged(AssociatedObject, new EventHandler(SetSettingsAfterCollectionLoaded));
         }
 
         private void SetSettingsAfterCollectionLoaded(object sender, EventArgs e) {
-            var collectionView = AssociatedObject.ItemsSource as CollectionView;
-            // Assumes ItemsSource is a CollectionView; with an empty view the settings wait for
-            // the first change that brings a row.
+            // The grid's Items view follows any ItemsSource, or none; while it is empty the
+            // settings wait for the first change that brings a row.
+            CollectionView collectionView = AssociatedObject.Items;
             if (collectionView.Count > 0) SetLoadedColumnSettings();
             else
                 ((System.Collections.Specialized.INotifyCollectionChanged)collectionView).CollectionChanged += collectionView_CollectionChanged;

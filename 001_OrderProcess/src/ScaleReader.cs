@@ -190,17 +190,18 @@ namespace OrderProcess
                             scale.VendorId = (uint)deviceAttributes.VendorID;
                             scale.DevicePath = functionClassDeviceData.DevicePath;
                             // The HID string calls write UTF-16 into a caller buffer; 1024 bytes
-                            // is the size passed so the call cannot write past it.
+                            // is the size passed so the call cannot write past it. A failed call
+                            // leaves the buffer unwritten, so the name is empty then.
                             IntPtr manufacturerStringPtr = Marshal.AllocHGlobal(1024);
-                            NativeMethods.HidD_GetManufacturerString(hFile,
+                            bool named = NativeMethods.HidD_GetManufacturerString(hFile,
                                 manufacturerStringPtr, 1024);
-                            scale.Manufacturer = Marshal.PtrToStringUni(manufacturerStringPtr);
+                            scale.Manufacturer = named ? Marshal.PtrToStringUni(manufacturerStringPtr) : string.Empty;
                             Marshal.FreeHGlobal(manufacturerStringPtr);
 
                             IntPtr productStringPtr = Marshal.AllocHGlobal(1024);
-                            NativeMethods.HidD_GetProductString(hFile,
+                            named = NativeMethods.HidD_GetProductString(hFile,
                                 productStringPtr, 1024);
-                            scale.Title = Marshal.PtrToStringUni(productStringPtr);
+                            scale.Title = named ? Marshal.PtrToStringUni(productStringPtr) : string.Empty;
                             Marshal.FreeHGlobal(productStringPtr);
 
                             // The match is case-sensitive, hence the separate spellings; "IT" must

@@ -7,7 +7,8 @@
 //   from today).
 //   Otherwise (address verification): a Package element per package with its ref and a
 //   PackageResult code: 22 without a street, 21 without a usable ZIP code, 25 without city or
-//   state, 31 for a full address.
+//   state, 31 for a full address; a ToDeliveryPoint, the last two digits of the house number,
+//   where ToAddress1 begins with one.
 using System;
 using System.IO;
 using System.Linq;
@@ -68,7 +69,9 @@ namespace DAZzle
                 : !UsableZip(package) ? 21
                 : string.IsNullOrWhiteSpace((string)package.Element("ToCity")) || string.IsNullOrWhiteSpace((string)package.Element("ToState")) ? 25
                 : 31;
-            return new XElement("Package", new XAttribute("ref", (string)package.Element("ReferenceID")), new XElement("PackageResult", code));
+            string houseNumber = Regex.Match((string)package.Element("ToAddress1") ?? "", @"^\s*(\d+)").Groups[1].Value;
+            return new XElement("Package", new XAttribute("ref", (string)package.Element("ReferenceID")), new XElement("PackageResult", code),
+                houseNumber.Length == 0 ? null : new XElement("ToDeliveryPoint", ("0" + houseNumber).Substring(houseNumber.Length - 1)));
         }
 
         /// <summary>

@@ -1,4 +1,7 @@
+using System;
 using System.Configuration;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace OrderProcess.Properties
 {
@@ -26,8 +29,10 @@ namespace OrderProcess.Properties
         [DefaultSettingValue("")]
         public string Password
         {
-            get { return (string)this["Password"]; }
-            set { this["Password"] = value; }
+            // Stored encrypted for the current Windows user; an entry saved as plain text before
+            // is read as it is.
+            get { return Unprotect((string)this["Password"]); }
+            set { this["Password"] = Protect(value); }
         }
 
         [UserScopedSetting]
@@ -132,6 +137,32 @@ namespace OrderProcess.Properties
         {
             get { return (string)this["WeightColumnHeader"]; }
             set { this["WeightColumnHeader"] = value; }
+        }
+
+        /// <summary>
+        /// Encrypts the password for the current Windows user (DPAPI), as Base64 text.
+        /// </summary>
+        static string Protect(string password)
+        {
+            return string.IsNullOrEmpty(password) ? password
+                : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        static string Unprotect(string stored)
+        {
+            try
+            {
+                return string.IsNullOrEmpty(stored) ? stored
+                    : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (FormatException)
+            {
+                return stored;
+            }
+            catch (CryptographicException)
+            {
+                return stored;
+            }
         }
     }
 }

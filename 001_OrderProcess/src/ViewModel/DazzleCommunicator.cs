@@ -23,7 +23,7 @@ namespace OrderProcess.ViewModel
 
         /// <summary>
         /// Holds every address-verification worker started through any instance, so Stop can cancel
-        /// them; entries are added but never removed here, so finished workers stay listed.
+        /// them; LoadDazzle removes each one once it has finished.
         /// </summary>
         private static readonly List<Exec_S> Dazzlingorders = new List<Exec_S>();
 
@@ -45,7 +45,7 @@ namespace OrderProcess.ViewModel
                 Orders = orders
             };
 
-            var processor = new BackgroundWorker();
+            var processor = new BackgroundWorker { WorkerSupportsCancellation = true };
             processor.DoWork += ProcessData;
             processor.RunWorkerCompleted += LoadDazzle;
 
@@ -84,8 +84,7 @@ namespace OrderProcess.ViewModel
         {
             foreach (Exec_S order in Dazzlingorders)
             {
-                // CancelAsync only sets CancellationPending; ProcessData checks e.Cancel instead,
-                // so the wait loop never ends early because of this call.
+                // CancelAsync sets CancellationPending, which ends ProcessData's wait unconfirmed.
                 order.Worker.CancelAsync();
             }
         }
@@ -139,6 +138,7 @@ namespace OrderProcess.ViewModel
             {
                 bool fileExists;
                 int cnt = 0;
+                var worker = (BackgroundWorker)sender;
                 do
                 {
                     fileExists = File.Exists(argument.DazzleOutputXmlFileName);
@@ -148,24 +148,29 @@ namespace OrderProcess.ViewModel
                         Thread.Sleep(1000);
                         cnt++;
                     }
-                    // Reached after 300 one-second misses, about five minutes; this logs the
-                    // timeout but does not leave the loop.
+                    // Reached after 300 one-second misses, about five minutes; the wait ends there
+                    // unconfirmed.
                     if (cnt == 300)
                     {
                         ReallySimpleLog.WriteLog(string.Format("Dazzle Timeout waiting for output file {0}, Order:{1}", argument.DazzleOutputXmlFileName, argument.Orders[0].OrderNumber));
                         Log.LogError("Failed to receive address verification response. Please check your previous request and try again", new ApplicationException("Timeout waiting for Dazzle Output File"));
+                        return;
                     }
 
-                    // Polls each second until the file can be opened exclusively with nonzero
-                    // length; this inner loop runs even when the file was not found.
-                    do
-                        Thread.Sleep(1000);
-                    while (!IsFileReady(argument.DazzleOutputXmlFileName));
+                    // Once the file is there, polls each second until it can be opened
+                    // exclusively with nonzero length.
+                    if (fileExists)
+                    {
+                        do
+                            Thread.Sleep(1000);
+                        while (!IsFileReady(argument.DazzleOutputXmlFileName));
 
-                    DazzleDialog.Close();
+                        DazzleDialog.Close();
+                    }
                 }
-                while (!fileExists && !e.Cancel);
-                argument.Confirmed = true;
+                while (!fileExists && !worker.CancellationPending);
+                // A wait cancelled before the file came stays unconfirmed.
+                argument.Confirmed = fileExists;
             }
             catch (Exception ex)
             {
@@ -242,26 +247,32 @@ namespace OrderProcess.ViewModel
 
         private void LoadDazzle(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Unlike TrackingDazzle, neither Cancelled nor Confirmed is checked, so a failed wait
-            // can still load the file here.
+            Dazzlingorders.RemoveAll(p => p.Worker == sender);
+            // As in TrackingDazzle, an unconfirmed wait (cancelled, timed out or failed) is only
+            // logged, and Completed is not raised for it.
             var argument = (Dazzle_S)e.Result;
+            if (!argument.Confirmed)
+            {
+                ReallySimpleLog.WriteLog(string.Format("Failed getting address verification file {0}, Order {1} Error {2}", argument.DazzleOutputXmlFileName, argument.Orders[0].OrderNumber, argument.ExMessage));
+                return;
+            }
             var doc = XDocument.Load(argument.DazzleOutputXmlFileName);
             foreach (Orders order in argument.Orders)
             {
-                // Both lookups read the same first PackageResult of the matching Package, so
-                // ToReturnCode and ToDeliveryPoint get the same value.
+                // The return code is the matching Package's PackageResult, the delivery point its
+                // ToDeliveryPoint.
                 XElement toZip = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("PackageResult").FirstOrDefault();
-                XElement packageResult = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("PackageResult").FirstOrDefault();
+                XElement deliveryPoint = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("ToDeliveryPoint").FirstOrDefault();
                 var toZipCode = toZip != null ? toZip.Value : "";
-                var toZipCode1 = packageResult != null ? packageResult.Value : "";
+                var toZipCode1 = deliveryPoint != null ? deliveryPoint.Value : "";
                 order.ToReturnCode = toZipCode;
                 order.ToDeliveryPoint = toZipCode1;
                 AddressVerification(order);
-
-                // Raised once per order, not once per file.
-                if (Completed != null)
-                    Completed(this, EventArgs.Empty);
             }
+
+            // Raised once per file, after every order was verified.
+            if (Completed != null)
+                Completed(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -275,9 +286,10 @@ namespace OrderProcess.ViewModel
 
             if (string.IsNullOrEmpty(order.ToReturnCode))
                 order.AddressErrorMessage = "Address was received success.";
-            // An empty code counts as 0 and falls to the default failure message; a non-numeric
-            // code or one outside the Int16 range throws here.
-            int responseErrorCode = !string.IsNullOrEmpty(order.ToReturnCode) ? Convert.ToInt16(order.ToReturnCode) : 0;
+            // An empty or non-numeric code, or one outside the Int16 range, counts as 0 and falls
+            // to the default failure message.
+            short responseErrorCode;
+            short.TryParse(order.ToReturnCode, out responseErrorCode);
             // Codes 25 or below are failures; for example "22" gives the address-not-found text,
             // and "31" with delivery point "123" passes.
             if (responseErrorCode <= 25)

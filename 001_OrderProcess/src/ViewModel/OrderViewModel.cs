@@ -752,9 +752,10 @@ namespace OrderProcess.ViewModel
             scaleReader.Connect(scale.DevicePath);
             ScaleReport report;
 
-            // The loop reads until the scale reports ounces or pounds. A null report retries at
-            // once without sleeping; a report in any other unit waits 100 ms and tries again.
-            // There is no timeout.
+            // The loop reads until the scale reports ounces or pounds, 50 reads at most. A null
+            // report retries at once without sleeping; a report in any other unit waits 100 ms and
+            // tries again.
+            int reads = 0;
             do
             {
                 report = scaleReader.ReadValue();
@@ -770,7 +771,15 @@ namespace OrderProcess.ViewModel
 
                 Thread.Sleep(100);
 
-            } while (true);
+            } while (++reads < 50);
+            if (reads == 50)
+            {
+                scaleReader.Disconnect();
+                this.GridIndicatorVisible = false;
+                this.IsError = true;
+                this.UIMessage = "The scale reported no weight in ounces or pounds";
+                return;
+            }
             order.WeightLB.Weight = (decimal)report.Weight;
             // Only the ounce and pound cases can be reached here, because the loop above exits
             // only for those two units.
@@ -1550,7 +1559,8 @@ namespace OrderProcess.ViewModel
             }
 
             this.OrdersCV = new ListCollectionView(this.Orders);
-            // The view starts filtered to the current Status, which the constructor sets to All.
+            // The view starts filtered to the current Status, which OrderViewWindow_Loaded sets to
+            // New.
             this.OrdersCV.Filter = o => (o as Orders).Status == Status;
             this.RaisePropertyChanged(vm => vm.OrdersCV);
             // Orders are saved every 5 seconds, as well as after each editing command.

@@ -162,13 +162,13 @@ namespace OrderProcess.Views
             {
                 if (e.Column.SortDirection == ListSortDirection.Ascending)
                 {
-                    e.Column.Header = "Status ↓";
+                    e.Column.Header = "SKU ↓";
                 }
                 else
                 {
-                    e.Column.Header = "Status ↑";
+                    e.Column.Header = "SKU ↑";
                 }
-                this.WeightColumn.Header = "Item Weight";
+                this.WeightColumn.Header = "Wgt";
             }
 
             // Sorting for weight
@@ -210,14 +210,14 @@ namespace OrderProcess.Views
             {
                 // Prefix 
                 this.sKUSort = SKUSortType.Prefix;
-                c.Header     = "SKU ↑";
+                this.SKUColumn.Header = "SKU ↑";
             }
 
             if (this.skuCaseOrder == 2 || this.skuCaseOrder == 3)
             {
                 // Suffix
                 this.sKUSort = SKUSortType.Suffix;
-                c.Header     = "SKU ↓";
+                this.SKUColumn.Header = "SKU ↓";
             }
 
             if (this.skuCaseOrder < 3)
@@ -233,7 +233,7 @@ namespace OrderProcess.Views
             // e.Handled so the DataGrid does not apply its own sort on top.
             ListCollectionView cv = (ListCollectionView)CollectionViewSource.GetDefaultView(this.dg.ItemsSource);
             cv.CustomSort = new SKUComparer { SKUSorttype = this.sKUSort, SortDirection = direction };
-            this.SKUColumn.Header = "Wgt";
+            this.WeightColumn.Header = "Wgt";
         }
 
         /// <summary>
@@ -365,8 +365,9 @@ namespace OrderProcess.Views
         private void btnDetails_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             FrameworkElement fe = sender as FrameworkElement;
-            this.handlingOrder  = !this.handlingOrder;
             DataGridRow row     = fe.GetVisualAncestors().OfType<DataGridRow>().FirstOrDefault();
+            // Each row opens or closes its own details.
+            this.handlingOrder  = row != null && row.DetailsVisibility != Visibility.Visible;
             if (row != null)
             {
                 if (this.handlingOrder)
