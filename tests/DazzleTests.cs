@@ -34,7 +34,7 @@ namespace Tests
                     new XElement("MailClass", "PRIORITY"), new XElement("WeightOz", 16), new XElement("ToPostalCode", o.ShipPostalCode))))
                 .Save(StaticHolder.InputToDazzleXmlFileName(postfix));
 
-            Run(postfix, communicator => communicator.LoadTrackingNumberForOrders(output, orders), 1);
+            Run(postfix, communicator => communicator.LoadTrackingNumberForOrders(output, orders));
 
             var result = XDocument.Load(output).Descendants("PackageResuts").Single(p => (string)p.Attribute("Reference") == labelled.OrderNumber);
             Assert.Equal((string)result.Element("TrackingID"), labelled.TrackingNumber);
@@ -58,7 +58,7 @@ namespace Tests
             string output = StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix);
             new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, output).RkTOzNOcAl(orders, isgetTrackingNumber: false);
 
-            Run(postfix, communicator => communicator.VerifyShippingAddress(output, orders), 1);
+            Run(postfix, communicator => communicator.VerifyShippingAddress(output, orders));
 
             Assert.False(full.AddressVerificationFailed);
             Assert.True(noZip.AddressVerificationFailed);
@@ -94,18 +94,17 @@ namespace Tests
 
         /// <summary>
         /// Starts DAZzle on the input file, as RunDaZzleWithXML does, and lets the communicator
-        /// wait for its output; returns once Completed was raised as often as expected (once per
-        /// output file).
+        /// wait for its output; returns once Completed was raised, once per output file.
         /// </summary>
-        static void Run(long postfix, Action<DazzleCommunicator> wait, int expected)
+        static void Run(long postfix, Action<DazzleCommunicator> wait)
         {
             StandIns.Start("DAZzleONE.exe", "\"" + StaticHolder.InputToDazzleXmlFileName(postfix) + "\"");
             var communicator = new DazzleCommunicator();
             int completed = 0;
             communicator.Completed += (s, e) => Interlocked.Increment(ref completed);
             wait(communicator);
-            SpinWait.SpinUntil(() => completed == expected, TimeSpan.FromSeconds(60));
-            Assert.Equal(expected, completed);
+            SpinWait.SpinUntil(() => completed == 1, TimeSpan.FromSeconds(60));
+            Assert.Equal(1, completed);
         }
     }
 }
