@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using Interface.Model;
 using OrderProcess.Helpers;
 using OrderProcess.ViewModel;
-using VHUsCI6tEJHad8sZQm;
+using Shipment;
 using Xunit;
 
 namespace Tests
@@ -26,7 +26,7 @@ namespace Tests
             var orders = new List<Orders> { labelled, rejected };
             long postfix = DateTime.Now.Ticks;
             string output = StaticHolder.DazzleOutputXmlFileName(postfix);
-            // A label input as gJjpMXQH9CipL0Q68y writes it; its label run reads OrderViewModel,
+            // A label input as DazzleXmlWriter writes it; its label run reads OrderViewModel,
             // which does not load under Mono.
             new XElement("DAZzle", new XAttribute("Layout", StaticHolder.GetDazzleLayoutFilePath("ShipLabelTemplate3")), new XAttribute("OutputFile", output),
                 new XAttribute("Start", "PRINTING"),
@@ -56,7 +56,7 @@ namespace Tests
             var orders = new List<Orders> { full, noZip, noStreet, noHouseNumber };
             long postfix = DateTime.Now.Ticks;
             string output = StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix);
-            new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, output).RkTOzNOcAl(orders, isgetTrackingNumber: false);
+            new DazzleXmlWriter(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, output).Write(orders, isgetTrackingNumber: false);
 
             Run(postfix, communicator => communicator.VerifyShippingAddress(output, orders));
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GetOrdersLibrary;
 using Interface.Model;
-using VHUsCI6tEJHad8sZQm;
+using Shipment;
 using Xunit;
 
 namespace Tests
@@ -31,8 +31,8 @@ namespace Tests
             Assert.DoesNotContain("111-0000003-0000003", ids);
             Assert.Contains(message, statuses);
 
-            // The program's next step: gJjpMXQH9CipL0Q68y.yEE0smL1Wo (LabelXmlExporter.ToOrders).
-            var order = gJjpMXQH9CipL0Q68y.yEE0smL1Wo(orders).Single(o => o.OrderNumber == "111-0000001-0000001");
+            // The program's next step: DazzleXmlWriter.ToOrders (LabelXmlExporter.ToOrders).
+            var order = DazzleXmlWriter.ToOrders(orders).Single(o => o.OrderNumber == "111-0000001-0000001");
             Assert.Equal(OrderStatus.New, order.Status);
             Assert.Equal("12 Main St", order.ShipFirstAddress);
             Assert.Equal("", order.ShipSecondAddress);
@@ -42,7 +42,7 @@ namespace Tests
             Assert.Equal(new[] { "BK-12", "BK-3" }, order.OrderItems.Select(i => i.SellerSKU));
             Assert.All(order.OrderItems, i => Assert.Same(order, i.Parent));
             Assert.Equal(2, order.OrderItems[1].Quantity);
-            Assert.Empty(gJjpMXQH9CipL0Q68y.yEE0smL1Wo(null));
+            Assert.Empty(DazzleXmlWriter.ToOrders(null));
         }
 
         [Fact]

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Interface.Model;
 using OrderProcess.Helpers;
-using VHUsCI6tEJHad8sZQm;
+using Shipment;
 
 namespace OrderProcess.ViewModel
 {
@@ -106,8 +106,8 @@ namespace OrderProcess.ViewModel
         {
             UpdateCloneObject();
             var postfix = DateTime.Now.Ticks;
-            var dazzleXmlWriter = new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix));
-            dazzleXmlWriter.RkTOzNOcAl(new List<Orders> { clone }, isgetTrackingNumber: false);
+            var dazzleXmlWriter = new DazzleXmlWriter(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix));
+            dazzleXmlWriter.Write(new List<Orders> { clone }, isgetTrackingNumber: false);
             ViewModelLocator.OrderViewModel.RunDaZzleWithXML(StaticHolder.InputToDazzleXmlFileName(postfix));
 
             VerifyMessage = "Verifying...";

@@ -18,7 +18,7 @@ namespace OrderProcess.ViewModel
     using System.Threading;
     using System.Windows;
     using System.Windows.Data;
-    using VHUsCI6tEJHad8sZQm;
+    using Shipment;
 
     public class OrderViewModel : ObservableObject
     {
@@ -533,8 +533,8 @@ namespace OrderProcess.ViewModel
             var postfix = DateTime.Now.Ticks;
             // Each group gets its own tick-based postfix, so the input and output files of one
             // DAZzle run never share a name with those of another run in the same session.
-            var dazzleXmlWriter = new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.GetDazzleLayoutFilePath(groupMap[orderGroup.Key]), StaticHolder.DazzleOutputXmlFileName(postfix));
-            dazzleXmlWriter.RkTOzNOcAl(orderGroup.ToList(), isgetTrackingNumber: true);
+            var dazzleXmlWriter = new DazzleXmlWriter(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.GetDazzleLayoutFilePath(groupMap[orderGroup.Key]), StaticHolder.DazzleOutputXmlFileName(postfix));
+            dazzleXmlWriter.Write(orderGroup.ToList(), isgetTrackingNumber: true);
             RunDaZzleWithXML(StaticHolder.InputToDazzleXmlFileName(postfix));
 
             var communicator = new DazzleCommunicator();
@@ -882,8 +882,8 @@ namespace OrderProcess.ViewModel
             var postfix = DateTime.Now.Ticks;
             // Address verification uses the fixed layout file and its own output file name, and
             // asks for no tracking numbers.
-            var dazzleXmlWriter = new gJjpMXQH9CipL0Q68y(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix));
-            dazzleXmlWriter.RkTOzNOcAl(orders, isgetTrackingNumber: false);
+            var dazzleXmlWriter = new DazzleXmlWriter(StaticHolder.InputToDazzleXmlFileName(postfix), StaticHolder.DazzleLayoutFileName, StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix));
+            dazzleXmlWriter.Write(orders, isgetTrackingNumber: false);
 
             RunDaZzleWithXML(StaticHolder.InputToDazzleXmlFileName(postfix));
 
@@ -1455,7 +1455,7 @@ namespace OrderProcess.ViewModel
                 return;
             }
 
-            var orders = gJjpMXQH9CipL0Q68y.yEE0smL1Wo(c.Result as OrdersType);
+            var orders = DazzleXmlWriter.ToOrders(c.Result as OrdersType);
             if (orders.Any())
             {
                 this.IsInfo = false;

@@ -9,19 +9,19 @@ using Interface.Utils;
 using OrderProcess.ViewModel;
 using Shipment.Util;
 
-namespace VHUsCI6tEJHad8sZQm
+namespace Shipment
 {
     /// <summary>
     /// Writes the input file DAZzle is started with: the layout, the output file DAZzle writes its
     /// results to, and one package per order.
     /// </summary>
-    public class gJjpMXQH9CipL0Q68y
+    public class DazzleXmlWriter
     {
         readonly string inputFileName;
         readonly string layoutFileName;
         readonly string outputFileName;
 
-        public gJjpMXQH9CipL0Q68y(string inputToDazzleXmlFileName, string layoutFileName, string dazzleOutputXmlFileName)
+        public DazzleXmlWriter(string inputToDazzleXmlFileName, string layoutFileName, string dazzleOutputXmlFileName)
         {
             this.inputFileName = inputToDazzleXmlFileName;
             this.layoutFileName = layoutFileName;
@@ -32,7 +32,7 @@ namespace VHUsCI6tEJHad8sZQm
         /// A label run prints the packages, as a test print or not and on the chosen shipping
         /// date, and asks for their tracking numbers; otherwise DAZzle only verifies the addresses.
         /// </summary>
-        public void RkTOzNOcAl(List<Orders> orders, bool isgetTrackingNumber)
+        public void Write(List<Orders> orders, bool isgetTrackingNumber)
         {
             new XDocument(new XElement("DAZzle",
                 new XAttribute("Layout", layoutFileName),
@@ -81,7 +81,7 @@ namespace VHUsCI6tEJHad8sZQm
         /// <summary>
         /// Orders from a download, as LabelXmlExporter.ToOrders converts them.
         /// </summary>
-        public static ObservableCollection<Orders> yEE0smL1Wo(OrdersType ordersType)
+        public static ObservableCollection<Orders> ToOrders(OrdersType ordersType)
         {
             return LabelXmlExporter.ToOrders(ordersType);
         }
