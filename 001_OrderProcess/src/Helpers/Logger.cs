@@ -13,7 +13,6 @@ namespace OrderProcess.Helpers
     /// </summary>
     public static class Logger
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteMessage(string time, string message, string filePath, string fileDirectory)
         {
             try
@@ -52,7 +51,6 @@ namespace OrderProcess.Helpers
 
         #region Constructors
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ErrorLogWriter(string filePath)
         {
             _disposed = false;
@@ -68,7 +66,6 @@ namespace OrderProcess.Helpers
         #endregion
         #region Destructor
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         ~ErrorLogWriter()
         {
             // Runs only when Close was not called; the file is closed without the end tags, so the
@@ -79,7 +76,6 @@ namespace OrderProcess.Helpers
         #endregion
         #region Implement
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (!_disposed)
@@ -103,7 +99,6 @@ namespace OrderProcess.Helpers
 
         #region Public
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Close()
         {
             // Closes the Errors root; calling Close a second time throws because _xtw is null
@@ -119,7 +114,6 @@ namespace OrderProcess.Helpers
 
         public override Encoding Encoding
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return Encoding.Unicode;

@@ -69,7 +69,6 @@ namespace OrderProcess.ViewModel
         int dateAdvance;
         OrderStatus status;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public OrderViewModel()
         {
             // LoadOrders is scheduled one second after construction, so OrdersCV, Orders and
@@ -93,7 +92,6 @@ namespace OrderProcess.ViewModel
 
         string DazzleExePath
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 // The saved setting always wins. With no setting, the 64-bit Program Files
@@ -109,21 +107,17 @@ namespace OrderProcess.ViewModel
                 }
                 return Settings.Default.DazzlePath;
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { Settings.Default.DazzlePath = value; Settings.Default.Save(); }
         }
 
         string DazzleExeDefaultX64Path
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return programFilesPath + dazzleExeRelativePath; }
         }
 
         public bool IsTestPrint
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return isTestPrint; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 this.isTestPrint = value;
@@ -133,9 +127,7 @@ namespace OrderProcess.ViewModel
 
         public int PackSlipPrintFontSize
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return packSlipPrintFontSize; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 this.packSlipPrintFontSize = value;
@@ -147,9 +139,7 @@ namespace OrderProcess.ViewModel
 
         public int PickListPrintFontSize
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return pickListPrintFontSize; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 this.pickListPrintFontSize = value;
@@ -161,57 +151,43 @@ namespace OrderProcess.ViewModel
 
         public UserSettingsViewModel UserSettingsViewModel
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return userSettingsViewModel; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { this.userSettingsViewModel = value; }
         }
 
         public List<Orders> Orders
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return allOrders; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { allOrders = value; }
         }
 
         public ListCollectionView OrdersCV
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return ordersCV; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { ordersCV = value; }
         }
 
         public List<Orders> PackSlipPrintOrders
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return packSlipPrintOrders; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { packSlipPrintOrders = value; }
         }
 
         public List<Orders> PickListPrintOrders
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return pickListPrintOrders; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { pickListPrintOrders = value; }
         }
 
         public List<Orders> SelectedOrders
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return selectedOrders; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { selectedOrders = value; }
         }
 
         public bool GridIndicatorVisible
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return gridIndicatorVisible; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 gridIndicatorVisible = value;
@@ -221,15 +197,12 @@ namespace OrderProcess.ViewModel
 
         public bool ShowUIMessage
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return this.IsError || this.IsInfo; }
         }
 
         public bool IsError
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return isError; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 // Change notifications fire only when the value actually changes. ShowUIMessage is
@@ -245,9 +218,7 @@ namespace OrderProcess.ViewModel
 
         public bool IsInfo
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return isInfo; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 // Unlike IsError, this setter raises notifications even when the value is
@@ -260,9 +231,7 @@ namespace OrderProcess.ViewModel
 
         public string UIMessage
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return uiMessage; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 uiMessage = value;
@@ -272,23 +241,18 @@ namespace OrderProcess.ViewModel
 
         public Version CurrentVersion
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return currentVersion; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { currentVersion = value; }
         }
 
         public List<string> ShippingDates
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return shippingDates; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { shippingDates = value; }
         }
 
         public string ShippingDate
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 if (shippingDate == null)
@@ -299,7 +263,6 @@ namespace OrderProcess.ViewModel
                 }
                 return shippingDate;
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 shippingDate = value;
@@ -312,17 +275,13 @@ namespace OrderProcess.ViewModel
 
         public int DateAdvance
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return dateAdvance; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { dateAdvance = value; }
         }
 
         public bool IsStandartAccount
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return isStandartAccount; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 // Several commands' CanExecute depend on the account type. Label printing and
@@ -340,9 +299,7 @@ namespace OrderProcess.ViewModel
 
         public List<ContextMenuIemModel> ContextMenuItems
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return contextMenuItems; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 contextMenuItems = value;
@@ -353,16 +310,13 @@ namespace OrderProcess.ViewModel
 
         public bool ContextMenuIsEnabled
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return this.SelectedOrders != null && this.SelectedOrders.Count > 0; }
         }
 
         public RelayCommand RetrieveOrder
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return retrieveOrder ?? (retrieveOrder = new RelayCommand(RetrieveOrderExecute, CanRetrieveOrder)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void RetrieveOrderExecute()
         {
             // The busy flag is set and CanExecute is re-queried before the background work starts,
@@ -374,15 +328,12 @@ namespace OrderProcess.ViewModel
             // GetOrdersDoWork runs in the background and GetOrdersCompleted runs when it finishes.
             Extenssions.AsyncMethodExecuter(GetOrdersDoWork, GetOrdersCompleted);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         bool CanRetrieveOrder() { return !this.isRetrievingOrders; }
 
         public RelayCommand<object> PrintPackingSlip
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return printPackingSlip ?? (printPackingSlip = new RelayCommand<object>(PrintPackingSlipExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void PrintPackingSlipExecute(object c)
         {
             if (this.SelectedOrders.Any())
@@ -419,9 +370,9 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand<object> PrintShippingLabel
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return printShippingLabel ?? (printShippingLabel = new RelayCommand<object>(PrintShippingLabelExecute, CanPrintShippingLabel)); }
         }
+        // Not inlined, so the error log names this method as the caller of Log.LogError.
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void PrintShippingLabelExecute(object c)
         {
@@ -518,7 +469,6 @@ namespace OrderProcess.ViewModel
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RunDazzleForOneGroup(IGrouping<string, Orders> orderGroup, Stack<IGrouping<string, Orders>> groups)
         {
             // The keys here must match exactly the strings returned by GetGroupKey in
@@ -568,15 +518,12 @@ namespace OrderProcess.ViewModel
 
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         bool CanPrintShippingLabel(object c) { return !this.IsStandartAccount; }
 
         public RelayCommand<object> PrintPickingList
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return printPickingList ?? (printPickingList = new RelayCommand<object>(PrintPickingListExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void PrintPickingListExecute(object c)
         {
             if (this.SelectedOrders.Any())
@@ -612,10 +559,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand EditAddressCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return editAddressCommand ?? (editAddressCommand = new RelayCommand(EditAddressExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void EditAddressExecute()
         {
             var eDitAddressWindow = new EditAddressView();
@@ -629,10 +574,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand<object> SelectionsChangedCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return selectionsChangedCommand ?? (selectionsChangedCommand = new RelayCommand<object>(SelectionsChangedExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SelectionsChangedExecute(object c)
         {
             this.SelectedOrders = (c as IList).Cast<Orders>().ToList();
@@ -648,10 +591,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand ChangeStatusCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return changeStatusCommand ?? (changeStatusCommand = new RelayCommand(ChangeStatusExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void ChangeStatusExecute()
         {
             // Confirmed orders go back to New, and their confirmation is cleared, so the user is
@@ -688,10 +629,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand ConfirmCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return confirmCommand ?? (confirmCommand = new RelayCommand(ConfirmExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void ConfirmExecute()
         {
             List<Orders> orders;
@@ -725,10 +664,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand<object> ReadScaleValueCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return readScaleValueCommand ?? (readScaleValueCommand = new RelayCommand<object>(ReadScaleValueExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void ReadScaleValueExecute(object c)
         {
             var order = c as Orders;
@@ -834,10 +771,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand CheckAddressCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return checkAddressCommand ?? (checkAddressCommand = new RelayCommand(CheckAddressExecute, CanCheckAddress)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void CheckAddressExecute()
         {
             // This guard repeats CanCheckAddress because the method is also called directly after
@@ -894,15 +829,12 @@ namespace OrderProcess.ViewModel
             communicator.Completed += (s, e) => { this.GridIndicatorVisible = false; };
             communicator.VerifyShippingAddress(StaticHolder.DazzleAddressVerificationOutputXmlFileName(postfix), orders);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         bool CanCheckAddress() { return !IsStandartAccount; }
 
         public RelayCommand<object> SearchCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return searchCommand ?? (searchCommand = new RelayCommand<object>(SearchExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SearchExecute(object c)
         {
             if (c == null)
@@ -958,10 +890,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand AccountSettingsCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return accountSettingsCommand ?? (accountSettingsCommand = new RelayCommand(AccountSettingsExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void AccountSettingsExecute()
         {
             ClearUIMessage();
@@ -983,10 +913,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand<object> FilterOrdersCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return filterOrdersCommand ?? (filterOrdersCommand = new RelayCommand<object>(FilterOrdersExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void FilterOrdersExecute(object c)
         {
             // A null tag clears the filter and sets Status to All. Any other tag must be an
@@ -1013,7 +941,6 @@ namespace OrderProcess.ViewModel
                 item.Number = (this.OrdersCV.Cast<Orders>().ToList().IndexOf(item) + 1).ToString();
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void SetStatus(string filter)
         {
             if (filter != null)
@@ -1029,18 +956,14 @@ namespace OrderProcess.ViewModel
 
         OrderStatus Status
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return status; }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { status = value; }
         }
 
         public RelayCommand ShippingOptionsCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return shippingOptionsCommand ?? (shippingOptionsCommand = new RelayCommand(ShippingOptionsExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void ShippingOptionsExecute()
         {
             var order = this.SelectedOrders.FirstOrDefault();
@@ -1063,10 +986,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand SaveXMLCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return saveXMLCommand ?? (saveXMLCommand = new RelayCommand(SaveXMLExecute, CanSaveXML)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SaveXMLExecute()
         {
             ClearUIMessage();
@@ -1088,7 +1009,6 @@ namespace OrderProcess.ViewModel
                 CreateTxtFile(dialog.FileName, this.Orders);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         bool CanSaveXML()
         {
             return this.IsStandartAccount;
@@ -1096,10 +1016,8 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand ParseOutputXMLCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return parseOutputXMLCommand ?? (parseOutputXMLCommand = new RelayCommand(ParseOutputXMLExecute, CanParseOutputXML)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void ParseOutputXMLExecute()
         {
             ClearUIMessage();
@@ -1128,7 +1046,6 @@ namespace OrderProcess.ViewModel
                 }
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         bool CanParseOutputXML()
         {
             return this.IsStandartAccount;
@@ -1136,12 +1053,9 @@ namespace OrderProcess.ViewModel
 
         public RelayCommand HelpCommand
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get { return helpCommand ?? (helpCommand = new RelayCommand(HelpExecute)); }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void HelpExecute() { ClearUIMessage(); Process.Start(StaticHolder.ProductHelpSite); }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void _ordersService_evtStatus(string c)
         {
             // Status text from the order service is shown only while an info message is active,
@@ -1152,7 +1066,6 @@ namespace OrderProcess.ViewModel
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void MakeDateList()
         {
             ShippingDates = new List<string>();
@@ -1175,12 +1088,12 @@ namespace OrderProcess.ViewModel
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Invoke()
         {
             Extenssions.InvokeAfterSec(1, LoadOrders);
         }
 
+        // Not inlined, so the error log names this method as the caller of Log.LogError.
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void OnUnhandledException(Exception ex)
         {
@@ -1191,7 +1104,6 @@ namespace OrderProcess.ViewModel
             Log.LogError("OnUNhandledException", ex, Settings.Default.UserID);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void RunDaZzleWithXML(string inputToDazzleXmlFileName)
         {
             ReallySimpleLog.WriteLog("Dazzle input file :" + inputToDazzleXmlFileName);
@@ -1210,7 +1122,6 @@ namespace OrderProcess.ViewModel
             process.Start();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void CreateTxtFile(string filePath, List<Orders> orders)
         {
             using (CsvFileWriter writer = new CsvFileWriter(filePath))
@@ -1273,7 +1184,6 @@ namespace OrderProcess.ViewModel
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ReadTxtFile(string filePath)
         {
             // The import file is pipe-delimited, and its first row is a header. Column 7's header
@@ -1342,7 +1252,6 @@ namespace OrderProcess.ViewModel
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         List<ContextMenuIemModel> GetContextMenu()
         {
             List<ContextMenuIemModel> result = new List<ContextMenuIemModel>();
@@ -1383,7 +1292,6 @@ namespace OrderProcess.ViewModel
 
             return result;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void ClearUIMessage()
         {
             // Also re-raises ContextMenuIsEnabled, so the menu state follows the current
@@ -1392,7 +1300,6 @@ namespace OrderProcess.ViewModel
             this.RaisePropertyChanged(vm => vm.ContextMenuIsEnabled);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetWeightColumnUnit()
         {
             // Units are rewritten to match the weight column header: "Oz" turns lb entries into
@@ -1423,7 +1330,6 @@ namespace OrderProcess.ViewModel
                 item.SetPackageDefaultValue(Settings.Default.PackageWeight);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void GetOrdersDoWork(DoWorkEventArgs c)
         {
             // Credentials are re-read from the saved settings before each download, so edits saved
@@ -1445,7 +1351,6 @@ namespace OrderProcess.ViewModel
                 this.UIMessage = message;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void GetOrdersCompleted(RunWorkerCompletedEventArgs c)
         {
             isRetrievingOrders = false;
@@ -1492,7 +1397,6 @@ namespace OrderProcess.ViewModel
                 this.UIMessage = "No new orders.";
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void AfterOrdersRetrieved()
         {
             ClearUIMessage();
@@ -1503,11 +1407,8 @@ namespace OrderProcess.ViewModel
                 CheckAddressExecute();
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void PackSlipOnPrint() { var processor = new PackSlipPrintProcessor(this); processor.PrintDocument(); }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void PickListOnPrint() { var processor = new PickListPrintProcessor(this); processor.PrintDocument(); }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void ConfirmCompleted(RunWorkerCompletedEventArgs c, List<Orders> orders)
         {
             var result = c.Result as ConfirmResult;
@@ -1526,14 +1427,12 @@ namespace OrderProcess.ViewModel
                 this.UIMessage = result.ErrorMessage;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void RefreshOrdersView()
         {
             this.OrdersCV.CommitEdit();
             this.OrdersCV.Refresh();
             Extenssions.InvokeAfterSec(0.05, ClearUIMessage);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void LoadOrders()
         {
             // Orders are read from and saved to orders.xml. The predicate is passed to the
@@ -1598,7 +1497,6 @@ namespace OrderProcess.ViewModel
             this.PackSlipPrintFontSize = Settings.Default.PackSlipFontSize;
             this.PickListPrintFontSize = Settings.Default.PickListFontSize;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         bool AutoSaveOrders()
         {
             this.OrdersSerializer.SaveObject();

@@ -72,7 +72,6 @@ namespace Shipment.Util
        /// The international root adds CUSTOMERNAME, INTERNATIONAL and TEST_LABEL, which the
        /// domestic root leaves out.
        /// </summary>
-       [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private XElement BuildInternationalXml(IList<Orders> selectedItems)
         {
             OrderProcess.ReallySimpleLog.WriteLog(String.Format("BuildInternationalXml {0}", selectedItems[0].OrderNumber));
@@ -90,7 +89,6 @@ namespace Shipment.Util
 
      
         //get xml format
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private XElement BuildDomesticXml(IList<Orders> selectedItems)
         {
             OrderProcess.ReallySimpleLog.WriteLog(String.Format("BuildDomesticXml {0}", selectedItems[0].OrderNumber));
@@ -102,7 +100,6 @@ namespace Shipment.Util
                                        selectedItems.Select(BuildShipTo));
         }
 
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static decimal? GetTotalWeight(Orders item)
         {
             // WeightLB.Weight counts as pounds only when its unit contains "lb"; any other unit is
@@ -116,7 +113,6 @@ namespace Shipment.Util
         /// Each downloaded order becomes one Orders record, and its items are linked back to it
         /// through Parent.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static ObservableCollection<Orders> ToOrders(OrdersType ordersType)
         {
             var orders = new ObservableCollection<Orders>();
@@ -191,7 +187,6 @@ namespace Shipment.Util
             return orders;
         }
 
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void LoadOrders(string path)
         {
             // The converted collection is not kept, so this only loads and converts the file.
@@ -201,7 +196,6 @@ namespace Shipment.Util
 
           //received EccoOrder generate xml format
 
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static XElement BuildShipTo(Orders item)
         {
             var shipTo = new XElement("ShipTo",
@@ -222,7 +216,6 @@ namespace Shipment.Util
             return shipTo;
         }
 
-        [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static XElement BuildShipment(Orders item)
         {
             var shipment =
