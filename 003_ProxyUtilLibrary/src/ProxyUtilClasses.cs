@@ -134,11 +134,10 @@ namespace ProxyUtilLibrary
 			// between calls.
 			ProxyController<ProxyType> controller = new ProxyController<ProxyType>();
 			proxy = controller.GetNewRandomClient();
-			// Despite its name, keeptrying set to true ends the loop.
-			bool keeptrying = false;
+			bool done = false;
 			Exception lastException = null;
 
-			while (!keeptrying)
+			while (!done)
 			{
 				try
 				{
@@ -154,12 +153,12 @@ namespace ProxyUtilLibrary
 					{
 						if (checkResultFailed(result) == false)
 						{
-							keeptrying = true;
+							done = true;
 						}
 					}
 					else
 					{
-						keeptrying = true;
+						done = true;
 					}
 				}
 				catch (Exception ex)
@@ -169,7 +168,7 @@ namespace ProxyUtilLibrary
 					// after getting the next failover proxy.
 				}
 
-				if (keeptrying == false)
+				if (done == false)
 				{
 					proxy = controller.GetNextFailoverClient();
 					if (proxy == null)

@@ -261,12 +261,10 @@ namespace OrderProcess.ViewModel
             {
                 // The return code is the matching Package's PackageResult, the delivery point its
                 // ToDeliveryPoint.
-                XElement toZip = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("PackageResult").FirstOrDefault();
+                XElement returnCode = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("PackageResult").FirstOrDefault();
                 XElement deliveryPoint = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("ToDeliveryPoint").FirstOrDefault();
-                var toZipCode = toZip != null ? toZip.Value : "";
-                var toZipCode1 = deliveryPoint != null ? deliveryPoint.Value : "";
-                order.ToReturnCode = toZipCode;
-                order.ToDeliveryPoint = toZipCode1;
+                order.ToReturnCode = returnCode != null ? returnCode.Value : "";
+                order.ToDeliveryPoint = deliveryPoint != null ? deliveryPoint.Value : "";
                 AddressVerification(order);
             }
 

@@ -563,12 +563,12 @@ namespace OrderProcess.ViewModel
         }
         void EditAddressExecute()
         {
-            var eDitAddressWindow = new EditAddressView();
-            eDitAddressWindow.Owner = this.MainWindow;
+            var editAddressWindow = new EditAddressView();
+            editAddressWindow.Owner = this.MainWindow;
             var viewmodel = new EditAddressViewModel(this.SelectedOrders.First());
-            eDitAddressWindow.DataContext = viewmodel;
+            editAddressWindow.DataContext = viewmodel;
             ClearUIMessage();
-            eDitAddressWindow.ShowDialog();
+            editAddressWindow.ShowDialog();
             this.OrdersSerializer.SaveObject();
         }
 
@@ -1192,7 +1192,7 @@ namespace OrderProcess.ViewModel
             {
                 CsvRow row = new CsvRow();
                 bool isTitleRow = true;
-                string weightRow = "";
+                string weightHeader = "";
                 while (reader.ReadRow(row))
                 {
                     if (!isTitleRow)
@@ -1208,7 +1208,7 @@ namespace OrderProcess.ViewModel
                             targetOrder.TrackingNumber = trackingNum;
                             targetOrder.ErrorMessage = "";
                             decimal weightNum = decimal.Parse(row[7]);
-                            if (weightRow.ToLower().Contains("ounce"))
+                            if (weightHeader.ToLower().Contains("ounce"))
                             {
                                 // Ounce weights are stored as pounds. Example: 24 oz becomes 1.5
                                 // lb.
@@ -1244,7 +1244,7 @@ namespace OrderProcess.ViewModel
                     }
                     else
                     {
-                        weightRow = row[7];
+                        weightHeader = row[7];
                     }
 
                     isTitleRow = false;

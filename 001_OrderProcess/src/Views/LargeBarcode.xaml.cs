@@ -36,18 +36,18 @@ namespace OrderProcess.Views
 				MyText.Text = (!string.IsNullOrEmpty(BarCodeData)) ? BarCodeData.ToUpper() : "";
 				// Total width in narrow units: a 't' element counts 1 and a 'w' counts 3, so "twt"
 				// gives 5.
-				int n_n = 0;
+				int narrowUnits = 0;
 				for (int i = 0; i < coded.Length; i++)
 				{
-					if (coded[i] == 't') n_n++;
+					if (coded[i] == 't') narrowUnits++;
 
-					else if (coded[i] == 'w') n_n += 3;
+					else if (coded[i] == 'w') narrowUnits += 3;
 				}
 
 				// Width of one narrow unit; with the 300-wide canvas and 100 units each narrow bar
-				// is 3 wide and each wide bar 9. When no 't' or 'w' is present, n_n is zero and
+				// is 3 wide and each wide bar 9. When no 't' or 'w' is present, narrowUnits is zero and
 				// this divides by zero.
-				float nart = (float)(MyCanvas.Width / n_n);
+				float narrowWidth = (float)(MyCanvas.Width / narrowUnits);
 
 				double posx = 0;
 				int pattern = 0;
@@ -70,23 +70,23 @@ namespace OrderProcess.Views
 					{
 						Rectangle rect = new Rectangle();
 						rect.Fill = color;
-						rect.Width = nart;
+						rect.Width = narrowWidth;
 						rect.Height = MyCanvas.Height;
 						rect.SetValue(Canvas.LeftProperty, posx);
 						rect.SetValue(Canvas.TopProperty, (double)0);
 						MyCanvas.Children.Add(rect);
-						posx += nart;
+						posx += narrowWidth;
 					}
 					else if (coded[i] == 'w')
 					{
 						Rectangle rect = new Rectangle();
 						rect.Fill = color;
-						rect.Width = 3f * nart;
+						rect.Width = 3f * narrowWidth;
 						rect.Height = MyCanvas.Height;
 						rect.SetValue(Canvas.LeftProperty, posx);
 						rect.SetValue(Canvas.TopProperty, (double)0);
 						MyCanvas.Children.Add(rect);
-						posx += 3f * nart;
+						posx += 3f * narrowWidth;
 					}
 
 					// Elements alternate bar and space starting with black, so the colour depends

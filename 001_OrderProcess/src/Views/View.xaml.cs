@@ -26,36 +26,36 @@ namespace OrderProcess.Views
         {
             // Only the first order item's SKU is compared, so an order with no items or a
             // non-Orders element throws here.
-            var x1 = (x as Orders).OrderItems.First().SellerSKU;
-            var y1 = (y as Orders).OrderItems.First().SellerSKU;
+            var xSku = (x as Orders).OrderItems.First().SellerSKU;
+            var ySku = (y as Orders).OrderItems.First().SellerSKU;
             if (SKUSorttype == SKUSortType.Word)
             {
                 // Word mode compares only the text before the first dash, e.g. "ABC-12" and
                 // "ABC-7" both give "ABC" and compare equal; a SKU with no dash compares whole.
-                var x2 = new string(x1.TakeWhile(c => c != '-').ToArray());
-                var y2 = new string(y1.TakeWhile(c => c != '-').ToArray());
+                var xWord = new string(xSku.TakeWhile(c => c != '-').ToArray());
+                var yWord = new string(ySku.TakeWhile(c => c != '-').ToArray());
                 if (SortDirection == ListSortDirection.Ascending)
-                    return x2.CompareTo(y2);
+                    return xWord.CompareTo(yWord);
                 else
-                    return y2.CompareTo(x2);
+                    return yWord.CompareTo(xWord);
             }
            
-            int xDash = x1.ToString().LastIndexOf('-');
-            int yDash = y1.ToString().LastIndexOf('-');
+            int xDash = xSku.LastIndexOf('-');
+            int yDash = ySku.LastIndexOf('-');
             // The key is the text after the last dash, e.g. "ABC-12" gives "12"; no dash gives an
             // empty key, which fails to parse below.
-            string x3 = xDash < 0 ? string.Empty : new string(x1.ToString().Substring(xDash).Skip(1).ToArray());
-            string y3 = yDash < 0 ? string.Empty : new string(y1.ToString().Substring(yDash).Skip(1).ToArray());
+            string xSuffix = xDash < 0 ? string.Empty : new string(xSku.Substring(xDash).Skip(1).ToArray());
+            string ySuffix = yDash < 0 ? string.Empty : new string(ySku.Substring(yDash).Skip(1).ToArray());
             if (SortDirection == ListSortDirection.Ascending)
             {   //a SKU without a numeric suffix goes to the end.
                 long num;
-                if (!long.TryParse(x3, out num))
+                if (!long.TryParse(xSuffix, out num))
                     return 1;
-                if (!long.TryParse(y3, out num))
+                if (!long.TryParse(ySuffix, out num))
                     return -1;
 
-                long i = long.Parse(x3);
-                long j = long.Parse(y3);
+                long i = long.Parse(xSuffix);
+                long j = long.Parse(ySuffix);
                 return i.CompareTo(j);
             }
             else
@@ -63,13 +63,13 @@ namespace OrderProcess.Views
                 // Descending keeps the same checks so unparsable suffixes still go to the end
                 // rather than the front.
                 long num;
-                if (!long.TryParse(x3, out num))
+                if (!long.TryParse(xSuffix, out num))
                     return 1;
-                if (!long.TryParse(y3, out num))
+                if (!long.TryParse(ySuffix, out num))
                     return -1;
 
-                long i = long.Parse(y3);
-                long j = long.Parse(x3);
+                long i = long.Parse(ySuffix);
+                long j = long.Parse(xSuffix);
                 return i.CompareTo(j);
             }
         }

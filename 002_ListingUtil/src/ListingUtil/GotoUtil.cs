@@ -23,17 +23,17 @@ namespace ListingUtil
         /// <summary>
         /// Goto 'Backwards' : Decrypt 'ss' to get real-word string
         /// </summary>
-        public static string GoToBack(string changedStr, string str1, string str2)
+        public static string GoToBack(string changedStr, string key, string iv)
         {
-            return GoToBackCore(changedStr, str1, str2);
+            return GoToBackCore(changedStr, key, iv);
         }
 
-        private static string GoToBackCore(string changedStr, string str1, string str2)
+        private static string GoToBackCore(string changedStr, string key, string iv)
         {
             //把字符串放入byte数组
             byte[] inputByteArray = Convert.FromBase64String(changedStr);
-            byte[] rgbKey = Encoding.ASCII.GetBytes(str1);
-            byte[] rgbIV = Encoding.ASCII.GetBytes(str2);
+            byte[] rgbKey = Encoding.ASCII.GetBytes(key);
+            byte[] rgbIV = Encoding.ASCII.GetBytes(iv);
             MemoryStream mStream = new MemoryStream(inputByteArray.Length);
             DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
             CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Read);
@@ -56,9 +56,9 @@ namespace ListingUtil
         /// <summary>
         /// Goto 'Forwards' : Encrypt to get a meaningless string
         /// </summary>
-        public static string GoToFront(string original, string str1, string str2)
+        public static string GoToFront(string original, string key, string iv)
         {
-            return GoToFrontCore(original, str1, str2);
+            return GoToFrontCore(original, key, iv);
         }
 
         private static string GoToFrontCore(string original)
@@ -66,12 +66,12 @@ namespace ListingUtil
             return GoToFrontCore(original, "KEY_HERE", "IV__HERE");
         }
 
-        private static string GoToFrontCore(string original, string str1, string str2)
+        private static string GoToFrontCore(string original, string key, string iv)
         {
             //把字符串放入byte数组
             byte[] inputByteArray = Encoding.ASCII.GetBytes(original);
-            byte[] rgbKey = Encoding.ASCII.GetBytes(str1);
-            byte[] rgbIV = Encoding.ASCII.GetBytes(str2);
+            byte[] rgbKey = Encoding.ASCII.GetBytes(key);
+            byte[] rgbIV = Encoding.ASCII.GetBytes(iv);
             MemoryStream mStream = new MemoryStream(1024);
             DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
 

@@ -50,13 +50,13 @@ namespace Shipment.Util
 
         }
 
-        public void Export(List<Orders> selectedItems, bool isIntel)
+        public void Export(List<Orders> selectedItems, bool isIntl)
         {
             // The log reads the first order, so an empty list throws here before any XML is built.
-            OrderProcess.ReallySimpleLog.WriteLog(String.Format("Export {0}, {1}", selectedItems[0].OrderNumber,isIntel));
-            // isIntel selects the full Shipment layout with customs and insurance data, or the
+            OrderProcess.ReallySimpleLog.WriteLog(String.Format("Export {0}, {1}", selectedItems[0].OrderNumber,isIntl));
+            // isIntl selects the full Shipment layout with customs and insurance data, or the
             // short ShipTo layout.
-            var input = isIntel ? BuildInternationalXml(selectedItems) : BuildDomesticXml(selectedItems);
+            var input = isIntl ? BuildInternationalXml(selectedItems) : BuildDomesticXml(selectedItems);
 
             if (input != null)
             {
