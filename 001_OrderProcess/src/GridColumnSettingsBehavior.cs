@@ -127,7 +127,7 @@ namespace OrderProcess {
         private void onColumnVisibilityChanged(object sender, EventArgs e) {
             var column = sender as DataGridColumn;
             // Columns with no header are all stored under the empty name and share one entry.
-            var columnName = GetColumnFullName(sender as DataGridColumn);
+            var columnName = GetColumnFullName(column);
             if (ColumnDatas.Any(cd => cd.Name == columnName)) {
                 var columnData = ColumnDatas.First(cd => cd.Name == columnName);
                 columnData.Width = column.ActualWidth;

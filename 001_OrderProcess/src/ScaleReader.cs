@@ -186,8 +186,8 @@ namespace OrderProcess
                         if (success)
                         {
                             Scale scale = new Scale();
-                            scale.ProductId = (uint)deviceAttributes.ProductID;
-                            scale.VendorId = (uint)deviceAttributes.VendorID;
+                            scale.ProductId = deviceAttributes.ProductID;
+                            scale.VendorId = deviceAttributes.VendorID;
                             scale.DevicePath = functionClassDeviceData.DevicePath;
                             // The HID string calls write UTF-16 into a caller buffer; 1024 bytes
                             // is the size passed so the call cannot write past it. A failed call
@@ -305,7 +305,7 @@ namespace OrderProcess
                 }
                 else
                 {
-                    sr.ReportId = (uint)buffer[0];
+                    sr.ReportId = buffer[0];
 
                     switch (buffer[1])
                     {

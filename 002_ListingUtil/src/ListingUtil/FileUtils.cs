@@ -22,7 +22,7 @@ namespace ListingUtil
 
                 if (ConfigurationManager.AppSettings["MyDocumentPath"] != null && ConfigurationManager.AppSettings["MyDocumentPath"] != "")
                 {
-                    _myDocPath = ConfigurationManager.AppSettings["MyDocumentPath"] as string;
+                    _myDocPath = ConfigurationManager.AppSettings["MyDocumentPath"];
                 }
             }
             return _myDocPath;
@@ -35,7 +35,7 @@ namespace ListingUtil
                 string strFolder = "astlisting";
                 if (ConfigurationManager.AppSettings["workingDirectory"] != null && ConfigurationManager.AppSettings["workingDirectory"] != "")
                 {
-                    strFolder = ConfigurationManager.AppSettings["workingDirectory"] as string;
+                    strFolder = ConfigurationManager.AppSettings["workingDirectory"];
                 }
 
                 _workingPath = Path.Combine(GetMyDocumentPath(), strFolder);
