@@ -113,15 +113,13 @@ namespace OrderProcess
             attributes.bInheritHandle = true; // Must be true for security to access file path on Vista 64-bit
             attributes.nLength = Marshal.SizeOf(attributes);
 
-            IntPtr hFile = NativeMethods.CreateFile(inDevicePath, // file to open
+            return NativeMethods.CreateFile(inDevicePath, // file to open
                                             inAccessMode, // access mode
                                             NativeMethods.FILE_SHARE_READ | NativeMethods.FILE_SHARE_WRITE, // share mode
                                             IntPtr.Zero, // security descriptor
                                             NativeMethods.OPEN_EXISTING, // how to create                        
                                             0, // file attributes
                                             IntPtr.Zero); // handle to template file
-
-            return hFile;
         }
 
 

@@ -36,13 +36,11 @@ namespace OrderProcess.Views
         private void OrderViewWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // read the version of program:
-            Assembly ass        = Assembly.GetExecutingAssembly();
-            FileVersionInfo ver = FileVersionInfo.GetVersionInfo(ass.Location);
-            string ProductVersion = ver.ProductVersion;
+            FileVersionInfo ver = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
 
             // Throws if the file's product version is not in a form Version can parse, such as one
             // with a text suffix.
-            OrderProcess.ViewModel.ViewModelLocator.OrderViewModel.CurrentVersion = new Version(ProductVersion);
+            OrderProcess.ViewModel.ViewModelLocator.OrderViewModel.CurrentVersion = new Version(ver.ProductVersion);
 
             this.Title = string.Format("{0} - Version {1}", StaticHolder.ProductName, ver.ProductVersion);
 

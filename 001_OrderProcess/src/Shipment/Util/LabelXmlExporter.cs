@@ -198,7 +198,7 @@ namespace Shipment.Util
 
         private static XElement BuildShipTo(Orders item)
         {
-            var shipTo = new XElement("ShipTo",
+            return new XElement("ShipTo",
                                             new XAttribute("ORDERID", item.OrderNumber),
                                             new XElement("Name3", string.Format("{0} {1}", item.ReceiverFirstName, item.ReceiverLastName)),
                                             new XElement("Company", ""),
@@ -211,14 +211,11 @@ namespace Shipment.Util
                                             new XElement("PostalCode", item.ShipPostalCode),
                                            
                                             new XElement("E-Mail", item.BuyerEMail));
-
-
-            return shipTo;
         }
 
         private static XElement BuildShipment(Orders item)
         {
-            var shipment =
+            return
                 new XElement("Shipment",
                                       new XAttribute("ORDERID", item.OrderNumber),
                                       new XElement("ShippingMethod", DAZzle.ConvertToMailClass(item.ShippingMethod)),
@@ -254,9 +251,6 @@ namespace Shipment.Util
         
                                       new XElement("UPSStandardWayBillNo"),
                                       new XElement("E-Mail",item.BuyerEMail));
-
-
-            return shipment;
         }
     }
 }
