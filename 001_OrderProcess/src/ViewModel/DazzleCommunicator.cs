@@ -261,8 +261,9 @@ namespace OrderProcess.ViewModel
             {
                 // The return code is the matching Package's PackageResult, the delivery point its
                 // ToDeliveryPoint.
-                XElement returnCode = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("PackageResult").FirstOrDefault();
-                XElement deliveryPoint = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture)).Descendants("ToDeliveryPoint").FirstOrDefault();
+                XElement package = doc.Descendants("Package").First(n => n.Attribute("ref").Value == order.OrderNumber.ToString(CultureInfo.InvariantCulture));
+                XElement returnCode = package.Descendants("PackageResult").FirstOrDefault();
+                XElement deliveryPoint = package.Descendants("ToDeliveryPoint").FirstOrDefault();
                 order.ToReturnCode = returnCode != null ? returnCode.Value : "";
                 order.ToDeliveryPoint = deliveryPoint != null ? deliveryPoint.Value : "";
                 AddressVerification(order);

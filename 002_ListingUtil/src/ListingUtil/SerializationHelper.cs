@@ -45,19 +45,12 @@ namespace ListingUtil
         {
             string fileName = FileUtils.GetFilePath(obj);
 
-            try
+            // A failed write or serialization reaches the caller: the object was not saved.
+            Data = obj;
+            using (TextWriter writer = new StreamWriter(fileName))
             {
-                Data = obj;
-                using (TextWriter writer = new StreamWriter(fileName))
-                {
-                    XmlSerializer serializer = new XmlSerializer(typeof(T));
-                    serializer.Serialize(writer, Data);
-                }
-            }
-            catch (Exception)
-            {
-                // The caller is told the object was not saved.
-                throw;
+                XmlSerializer serializer = new XmlSerializer(typeof(T));
+                serializer.Serialize(writer, Data);
             }
         }
 
